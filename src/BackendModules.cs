@@ -55,6 +55,10 @@ namespace WelreRix
         public static string APPROVED { get; private set; } = "APPROVED";
 
         public static string REJECTED { get; private set; } = "REJECTED";
+
+        public static string APPROVE { get; private set; } = "approve";
+
+        public static string REJECT { get; private set; } = "reject";
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using ApplicationCore.Common;
-using ApplicationCore.Common.Models;
 using WelreRix.Persistance.Seeds;
 using WelreRix.Models.Backend;
 using WelreRix.Models.Mobile;

@@ -8,7 +8,7 @@ namespace WelreRix.Services
     /// <summary>
     /// Push and message delivery; card-payment notices have their own request type.
     /// </summary>
-    public interface INotificationService
+    public partial interface INotificationService
     {
         Task<BaseResponse> CardPaymentNotification(CardPaymentNotificationRequest request);
         Task<BaseResponse> SendMessage(SendNotificationServiceRequest request);

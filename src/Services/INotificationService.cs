@@ -5,7 +5,7 @@ namespace WelreRix.Services
     /// <summary>
     /// Push notification for one transaction to a single device token.
     /// </summary>
-    public interface INotificationService
+    public partial interface INotificationService
     {
         Task SendTransactionNotification(string tranId, string fcmToken, string title,string body);
     }

@@ -155,4 +155,36 @@ class NotificationService : INotificationService
         }
 
     }
+    public async Task SendTransactionNotification(string tranId, string fcmToken, string title, string body)
+    {
+        string start = "==== Send TransactionNotification - START ====";
+        string end = "==== Send TransactionNotification - END ====";
+        _log.Info(this.ToString(), start);
+
+        try
+        {
+            string reqUrl = AppSettings.NotificationAPI + "/transaction-notification";
+            string jsonContent = JsonConvert.SerializeObject(new { tranId, fcmToken, title, body });
+
+            using (HttpClient httpClient = new())
+            {
+                using (HttpRequestMessage httpRequest = new(HttpMethod.Post, reqUrl))
+                {
+                    httpRequest.Content = new StringContent(jsonContent);
+                    httpRequest.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json");
+                    HttpResponseMessage response = await httpClient.SendAsync(httpRequest);
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        _log.Error("API Error", ("Received status code: " + response.StatusCode.ToString()));
+                        _log.Info("Response", (await response.Content.ReadAsStringAsync()).Trim());
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            _log.Error("Exception", ex);
+        }
+        _log.Info(this.ToString(), end);
+    }
 }

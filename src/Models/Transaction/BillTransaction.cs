@@ -1,4 +1,3 @@
-using WelreRix.Models.Frontend.ViewModels;
 using ApplicationCore.Common.Interfaces;
 using System;
 using System.ComponentModel;

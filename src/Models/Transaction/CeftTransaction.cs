@@ -1,4 +1,3 @@
-using WelreRix.Models.Frontend.ViewModels;
 using WelreRix.Models.Mobile;
 using ApplicationCore.Common.Interfaces;
 using System;

@@ -37,5 +37,14 @@ namespace WelreRix.Requests.Mobile
         /// </summary>
         [Required]
         public string StartTime { get; set; }
+
+        [Required]
+        public string cardID { get; set; }
+        [Required]
+        public string CardBrand { get; set; }
+        [Required]
+        public string ProviderBankCode { get; set; }
+        [Required]
+        public string CurrencyCode { get; set; }
     }
 }

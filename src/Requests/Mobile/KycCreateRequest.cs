@@ -2,7 +2,6 @@ using ApplicationCore.Common;
 using System.ComponentModel.DataAnnotations;
 
 
-using ApplicationCore.Extensions;
 using WelreRix.Data;
 
 namespace WelreRix.Requests.Mobile

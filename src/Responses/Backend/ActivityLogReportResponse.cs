@@ -4,11 +4,8 @@ using System.Linq;
 using WelreRix.Models.Backend;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
 using Microsoft.AspNetCore.Http;
 using Thyaga;
-using Thyaga.Data;
-using Logger;
 
 namespace WelreRix.Responses.Backend
 {

@@ -4,12 +4,9 @@ using WelreRix.Data;
 using WelreRix.Models.Mobile;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
-using Logger;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Thyaga;
-using Thyaga.Data;
 
 namespace WelreRix.Responses.Backend
 {

@@ -1,16 +1,12 @@
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
 using WelreRix.Models.Mobile;
 using Microsoft.AspNetCore.Http;
 using Thyaga;
-using Thyaga.Data;
 using WelreRix.Data;
 using System.Linq;
 using WelreRix.Models.Backend;
-using ApplicationCore.Config;
 using System;
-using Logger;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

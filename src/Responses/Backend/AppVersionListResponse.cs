@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using WelreRix.Data;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
 using WelreRix.Models.Mobile;
 using Microsoft.AspNetCore.Http;
 using Thyaga;
-using Thyaga.Data;
 using Newtonsoft.Json;
 
 namespace WelreRix.Responses.Backend

@@ -1,155 +1,143 @@
 using ApplicationCore.Common;
-using ApplicationCore.Common.Data;
-using WelreRix.Data;
-using WelreRix.Models.Backend;
-using WelreRix.Models.Mobile;
-using Newtonsoft.Json;
 using System.Net;
+using WelreRix.Models.Backend;
+using WelreRix.Data;
+using Newtonsoft.Json;
+using WelreRix.Models.Mobile;
 
 namespace WelreRix.Responses.Backend
 {
-    public class UserListResponse : BaseResponse
+    /// <summary>
+    /// Admin staff list: users as table rows plus pending change requests, each side rendered with
+    /// the same lookups as the table.
+    /// </summary>
+    class UserListResponse : BaseResponse
     {
-        public UserListResponse(List<User> users, List<Role> roles, List<Branch> branches, List<IPGProvider> iPGProviders, List<ChangeRequest> usersCR, ResponseCode responseCode, HttpStatusCode statusCode)
+        private List<Role> _dbRoles;
+        private List<Branch> _dbBranches;
+        private List<IPGProvider> _dbIPGProviders;
+
+        public UserListResponse(List<User> users, List<Role> roles, List<Branch> branches, List<IPGProvider> ipgProviders, List<ChangeRequest> changeRequests, ApplicationCore.Common.Data.ResponseCode responseCode, HttpStatusCode statusCode)
         {
-            List<PendingRecord> pendingRecords = new List<PendingRecord>();
 
-            foreach (ChangeRequest cr in usersCR)
+            // Lookup lists are stored so GetCustomUser can resolve role and branch names for both
+            // live users and users deserialized from change requests.
+            _dbBranches = branches;
+            _dbIPGProviders = ipgProviders;
+            _dbRoles = roles;
+
+            List<PendingRecord> latestPendingRecordsAll = new List<PendingRecord>();
+
+            foreach (ChangeRequest changeRequest in changeRequests)
             {
-                PendingRecord record = new PendingRecord();
-                record.type = cr.type;
-                record.changeRequestId = cr.id;
-                record.pendingAction = cr.pending_action;
-                record.requestedBy = cr.requested_by;
-                record.requestedTime = cr.updated_at;
+                PendingRecord pendingRecord = new PendingRecord();
+                pendingRecord.type = changeRequest.type;
+                pendingRecord.changeRequestId = changeRequest.id;
+                pendingRecord.pendingAction = changeRequest.pending_action;
+                pendingRecord.requestedBy = changeRequest.requested_by;
+                pendingRecord.requestedTime = changeRequest.updated_at;
 
-                if (cr.original_record != "" && cr.original_record != null)
+
+                // Only the sides present in the change request are rendered; an empty or null JSON
+                // string leaves that side null.
+                if (changeRequest.original_record != "" && changeRequest.original_record != null)
                 {
-                    User originalRecord = JsonConvert.DeserializeObject<User>(cr.original_record);
-                    record.originalRecord = GetRecord(originalRecord, roles, branches, iPGProviders);
+                    var originalRecordObject = JsonConvert.DeserializeObject<User>(changeRequest.original_record);
+                    pendingRecord.originalRecord = GetCustomUser(originalRecordObject);
                 }
 
-                if (cr.new_record != "" && cr.new_record != null)
+                if (changeRequest.new_record != "" && changeRequest.new_record != null)
                 {
-                    User newRecord = JsonConvert.DeserializeObject<User>(cr.new_record);
-                    record.newRecord = GetRecord(newRecord, roles, branches, iPGProviders);
+                    var newRecordObject = JsonConvert.DeserializeObject<User>(changeRequest.new_record);
+                    pendingRecord.newRecord = GetCustomUser(newRecordObject);
                 }
 
-                pendingRecords.Add(record);
+                latestPendingRecordsAll.Add(pendingRecord);
             }
 
-            var responseObj = new { users = users, roles = roles, branches = branches, iPGProviders = iPGProviders, pending_records = pendingRecords };
-            GenerateResponseInt(responseObj, responseCode, statusCode);
-        }
+            List<CustomUser> tableData = new List<CustomUser>();
 
-        private UserRecord GetRecord(User user, List<Role> roles, List<Branch> branches, List<IPGProvider> iPGProviders)
-        {
-            Role userRole = roles.Find(x => x.id == user.role);
-            Branch userBranch = branches.Find(x => x.branch_code == user.branch_code);
-
-            string roleAccess = "";
-
-            for (int i = 0; i < userRole.ipg_providers.Length; i++)
+            foreach (var user in users)
             {
-                long id = (long)userRole.ipg_providers[i];
-                IPGProvider provider = iPGProviders.Find(x => x.id == id);
-
-                if (i < userRole.ipg_providers.Length - 1)
-                {
-                    roleAccess += provider.name + ",";
-                }
-                else
-                {
-                    roleAccess += provider.name;
-                }
+                tableData.Add(GetCustomUser(user));
             }
 
-
-            UserRecord record = new UserRecord()
+            var responseData = new
             {
-                type = new DataProperty()
-                {
-                    header = "Type",
-                    type = CRPropertyTypes.STRING,
-                    value = user.type
-                },
-                name = new DataProperty()
-                {
-                    header = "Name",
-                    type = CRPropertyTypes.STRING,
-                    value = user.name
-                },
-                email = new DataProperty()
-                {
-                    header = "Email",
-                    type = CRPropertyTypes.STRING,
-                    value = user.email
-                },
-                contact = new DataProperty()
-                {
-                    header = "Contact",
-                    type = CRPropertyTypes.STRING,
-                    value = user.contact
-                },
-                username = new DataProperty()
-                {
-                    header = "Username",
-                    type = CRPropertyTypes.STRING,
-                    value = user.username
-                },
-                branch = new DataProperty()
-                {
-                    header = "Branch",
-                    type = CRPropertyTypes.STRING,
-                    value = userBranch.branch_name
-                },
-                role = new DataProperty()
-                {
-                    header = "Role",
-                    type = CRPropertyTypes.STRING,
-                    value = userRole.name
-                },
-                roleAccess = new DataProperty()
-                {
-                    header = "Role Access",
-                    type = CRPropertyTypes.STRING,
-                    value = roleAccess
-                },
-                status = new DataProperty()
-                {
-                    header = "Status",
-                    type = CRPropertyTypes.STRING,
-                    value = user.disabled == 1 ? "Inactive" : "Active"
-                },
-                created_at = new DataProperty()
-                {
-                    header = "Created At",
-                    type = CRPropertyTypes.STRING,
-                    value = user.created_at
-                },
-                updated_at = new DataProperty()
-                {
-                    header = "Updated At",
-                    type = CRPropertyTypes.STRING,
-                    value = user.updated_at
-                }
+                tableData,
+                latestPendingRecordsAll
             };
 
-            return record;
+            GenerateResponseInt(responseData, responseCode, statusCode);
         }
 
-
-        private class UserRecord
+        /// <summary>
+        /// Builds the labelled cells for one user row.
+        /// </summary>
+        private CustomUser GetCustomUser(User user)
         {
-            public DataProperty type { get; set; }
+            CustomUser customUser = new CustomUser();
+
+            customUser.id = new DataProperty { type = CRPropertyTypes.STRING, header = "ID", value = user.id };
+            customUser.name = new DataProperty { type = CRPropertyTypes.STRING, header = "Name", value = user.name };
+            customUser.email = new DataProperty { type = CRPropertyTypes.STRING, header = "Email", value = user.email };
+            customUser.contact_number = new DataProperty { type = CRPropertyTypes.STRING, header = "Contact Number", value = user.contact };
+            customUser.username = new DataProperty { type = CRPropertyTypes.STRING, header = "Username", value = user.username };
+            customUser.status = new DataProperty { type = CRPropertyTypes.STRING, header = "Status", value = user.disabled == 1 ? "Inactive" : "Active" };
+            customUser.locked = new DataProperty { type = CRPropertyTypes.STRING, header = "Locked", value = user.locked };
+            customUser.created_at = new DataProperty { type = CRPropertyTypes.STRING, header = "Created At", value = user.created_at };
+            customUser.updated_at = new DataProperty { type = CRPropertyTypes.STRING, header = "Updated At", value = user.updated_at };
+
+
+            // A user whose role id matches no role gets no role cell at all, rather than an empty
+            // one.
+            var roleObject = _dbRoles.Where(x => x.id == user.role).FirstOrDefault();
+            if (roleObject != null)
+            {
+                customUser.role = new DataProperty { type = CRPropertyTypes.STRING, header = "Role", value = roleObject.role_name };
+            }
+
+            var branchName = "";
+
+            // branch_code means different things by user type: a branch for BACKEND users and an
+            // IPG provider bank code for IPGBANK users.
+            switch (user.type)
+            {
+                case "BACKEND":
+                    var branchObject = _dbBranches.Where(b => b.branch_code == user.branch_code).FirstOrDefault();
+                    // An unknown code shows an empty name instead of failing.
+                    branchName = branchObject != null ? branchObject.branch_name : "";
+                    customUser.branch = new DataProperty { type = CRPropertyTypes.STRING, header = "Branch", value = branchName };
+                    break;
+                case "IPGBANK":
+                    var ipgObject = _dbIPGProviders.Where(b => b.provider_bank_code == user.branch_code).FirstOrDefault();
+                    branchName = ipgObject != null ? ipgObject.provider_bank_name : "";
+                    customUser.branch = new DataProperty { type = CRPropertyTypes.STRING, header = "IPG Bank", value = branchName };
+                    break;
+
+                // Any other user type shows the raw code, since there is no list to resolve it
+                // against.
+                default:
+                    customUser.branch = new DataProperty { type = CRPropertyTypes.STRING, header = "Branch", value = user.branch_code };
+                    break;
+            }
+
+
+
+            return customUser;
+        }
+
+        private class CustomUser
+        {
+            public DataProperty id { get; set; }
             public DataProperty name { get; set; }
             public DataProperty email { get; set; }
-            public DataProperty contact { get; set; }
+            public DataProperty contact_number { get; set; }
             public DataProperty username { get; set; }
             public DataProperty branch { get; set; }
             public DataProperty role { get; set; }
-            public DataProperty roleAccess { get; set; }
             public DataProperty status { get; set; }
+            public DataProperty locked { get; set; }
             public DataProperty created_at { get; set; }
             public DataProperty updated_at { get; set; }
         }

@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
-using EChannelling.Helpers;
 using EChannelling.Helpers.Responses;
-using Logger;
 using Newtonsoft.Json;
 using Thyaga;
-using Thyaga.Data;
 
 namespace WelreRix.Responses.Mobile
 {

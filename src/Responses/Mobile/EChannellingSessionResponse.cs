@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
-using Logger;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Thyaga;
-using Thyaga.Data;
 using EChannelling.Helpers.Responses;
 using static EChannelling.Helpers.Responses.ECSuccessSessionData;
 using Newtonsoft.Json.Linq;
@@ -48,7 +45,7 @@ namespace WelreRix.Responses.Mobile
 
             var response = new { sessions = sessionData };
 
-            GenerateResponse(response, responseCode, statusCode);
+            GenerateResponseInt(response, responseCode, statusCode);
         }
         /// <summary>
         /// Property names must match the source field names exactly, since the copy above maps by

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Constants;
 using DirectPay.Helpers.Responses.Models;
-using Logger;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Thyaga;
-using Thyaga.Data;
 
 
 namespace WelreRix.Responses.Mobile

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using WelreRix.Models.Account;
 using WelreRix.Models.Backend;
 using WelreRix.Persistance;
 using ApplicationCore.Common;

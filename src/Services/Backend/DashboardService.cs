@@ -1,11 +1,9 @@
 using WelreRix.Models.Transaction;
 using WelreRix.Requests.Backend;
-using WelreRix.Services.DirectPay;
 using WelreRix.Services.Mobile;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
 using Microsoft.EntityFrameworkCore;
-using DPModels = WelreRix.Models.DirectPay;
 using Logger_.NET_;
 using Microsoft.Extensions.Configuration;
 using System;

@@ -3,6 +3,7 @@ using ApplicationCore.Common.Data;
 using ApplicationCore.Common.Utils;
 using WelreRix.Data;
 using WelreRix.Models.Backend;
+using WelreRix.Models.Mobile;
 using WelreRix.Persistance;
 using WelreRix.Requests.Backend;
 using WelreRix.Responses;

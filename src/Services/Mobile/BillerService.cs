@@ -1,5 +1,4 @@
 using WelreRix.Data;
-using WelreRix.Data.CalculationEngine;
 using WelreRix.Models.Mobile;
 using WelreRix.Models.Transaction;
 using WelreRix.Persistance;
@@ -90,7 +89,7 @@ namespace WelreRix.Services.Mobile
         }
         public async Task<BaseResponse> ValidateAccount(MobileBillerAccountValidateRequest request)
         {
-            DPSIBaseResponse response = _billerAPIService.ValidateAccount(request.billerCode,request.accountNo);
+            DPSIBaseResponse response = _billerAPIService.ValidateAccount(request.biller_code,request.account_number);
             if (response.statusCode == 200)
             {
                 return await BaseResponse.GenerateResponseAsync(new { validate = true }, ResponseCode.SUCCESS, HttpStatusCode.OK);

@@ -14,7 +14,6 @@ using Logger_.NET_;
 using System.Linq;
 using WelreRix.Requests.Mobile;
 using Newtonsoft.Json;
-using WelreRix.Utilities;
 using Email;
 using WelreRix.Responses.Mobile;
 using WelreRix.Services.Backend;

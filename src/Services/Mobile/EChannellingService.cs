@@ -16,7 +16,6 @@ using Logger_.NET_;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
 using WelreRix.Models.Transaction;
-using DirectPay.IPG.Models.VtsData;
 using DirectPay.Helpers.Responses;
 using WelreRix.Services.Backend;
 using WelreRix.Models.Mobile;
@@ -26,7 +25,6 @@ using static System.Net.Mime.MediaTypeNames;
 using DirectPay.Helpers.Responses.Models;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using WelreRix.Helpers;
 
 namespace WelreRix.Services.Mobile
 {
@@ -177,9 +175,9 @@ namespace WelreRix.Services.Mobile
                 var req = new ECGetCurrentAppointmentRequest
                 {
                     hosID = request.HospitalID.ToString(),
-                    docNo = request.DoctorNo,
-                    date = request.Date,
-                    time = request.Time
+                    docNo = request.DoctorID,
+                    date = request.TheDate,
+                    time = request.StartTime
                 };
 
                 var res = _echannellingAPIService.GetCurrentAppointment(token, req);

@@ -1,4 +1,3 @@
-using WelreRix.Common.Data;
 using WelreRix.Data;
 using WelreRix.Models.Backend;
 using WelreRix.Models.Mobile;

@@ -6,14 +6,12 @@ using System.Net;
 using System.Threading.Tasks;
 using ApplicationCore.Common;
 using ApplicationCore.Common.Data;
-using ApplicationCore.Common.Data.ConfigData;
 using ApplicationCore.Common.Utils;
 using WelreRix.Handlers;
 using WelreRix.Models.Mobile;
 using WelreRix.Persistance;
 using WelreRix.Requests.Mobile;
 using WelreRix.Responses.Mobile;
-using WelreRix.Responses.Mobile.PostLogin;
 using Logger_.NET_;
 using Newtonsoft.Json;
 

@@ -11,7 +11,6 @@ using WelreRix.Persistance;
 using WelreRix.Requests.Mobile;
 using WelreRix.Responses;
 using WelreRix.Responses.Mobile;
-using DialogAPI;
 using Email;
 using Logger_.NET_;
 using SMS.Dialog;

@@ -1,5 +1,4 @@
 using ApplicationCore.Common;
-using ApplicationCore.Common.Exceptions;
 using WelreRix.Data;
 using WelreRix.Models;
 using WelreRix.Models.Mobile;

@@ -6,7 +6,6 @@ using WelreRix.Persistance;
 using WelreRix.Services;
 using WelreRix.Services.Backend;
 using DirectPay.CEFT;
-using DirectPay.Helpers;
 using DirectPay.Helpers.Responses;
 using DirectPay.Helpers.Responses.Models;
 using Email;
