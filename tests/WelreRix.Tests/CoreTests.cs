@@ -17,7 +17,6 @@ namespace WelreRix.Tests
         public CoreTests(AppFactory app)
         {
             _app = app;
-            _app.CreateClient();
         }
 
         [Fact]
