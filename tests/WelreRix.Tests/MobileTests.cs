@@ -123,5 +123,45 @@ namespace WelreRix.Tests
             Assert.Equal(200, (await api.Post("/api/backend/general/test-mail", null, await api.SignIn())).Status);
             Assert.Equal(before + 1, Directory.GetFiles(mails).Length);
         }
+
+        [Fact]
+        public async Task Cards_through_the_gateway()
+        {
+            var user = await new MobileApp(_app).Registered();
+            var none = await user.Post("/api/mobile/ipg/card-list");
+            Assert.Equal("", (string)none.Data["walletId"]);
+            var payload = await user.Post("/api/mobile/ipg/add-card-payload");
+            Assert.EndsWith("/api/mobile/ipg/add-card-callback/" + user.Id, (string)payload.Data["callback_url"]);
+            Assert.Equal(200, (await user.Api.Post($"/api/mobile/ipg/add-card-callback/{user.Id}", raw: (string)payload.Data["callback_data"])).Status);
+
+            var cards = await user.Post("/api/mobile/ipg/card-list");
+            Assert.Equal((string)payload.Data["card_id"], (string)cards.Data["card_list"][0]["card_id"]);
+            string admin = await user.Api.SignIn();
+            Assert.Single((await user.Api.Post("/api/backend/cards/user-card-list", new { merchant_id = user.Id }, admin)).Data["card_list"]);
+            Assert.Equal(200, (await user.Post("/api/mobile/ipg/delete-card", new { CardId = (string)payload.Data["card_id"] })).Status);
+            Assert.Equal(422, (await user.Post("/api/mobile/ipg/delete-card", new { CardId = (string)payload.Data["card_id"] })).Status);
+
+            await user.Post("/api/mobile/ipg/add-card-payload");
+            string wallet = (string)cards.Data["walletId"];
+            Assert.Equal(200, (await user.Api.Post("/api/backend/cards/clear-wallet", new { WalletId = wallet }, admin)).Status);
+            Assert.Empty((await user.Post("/api/mobile/ipg/card-list")).Data["card_list"]);
+        }
+
+        [Fact]
+        public async Task Beneficiaries_and_their_duplicates()
+        {
+            var user = await new MobileApp(_app).Registered();
+            object Beneficiary(string nickname, string account) => new { bank_code = "7010", account_number = account, account_type = "SAVINGS", nickname, beneficiary_name = "Kamal" };
+            var created = await user.Post("/api/mobile/beneficiaries/create", Beneficiary("Brother", "1000200030"));
+            Assert.Equal(200, created.Status);
+            Assert.Equal(422, (await user.Post("/api/mobile/beneficiaries/create", Beneficiary("Brother", "999"))).Status);
+            Assert.Equal(422, (await user.Post("/api/mobile/beneficiaries/create", Beneficiary("Other", "1000200030"))).Status);
+            long id = (long)created.Data["beneficiary"]["id"];
+            Assert.Equal(200, (await user.Post("/api/mobile/beneficiaries/edit", new { id, bank_code = "7135", account_number = "555", account_type = "SAVINGS", nickname = "Bro", beneficiary_name = "Kamal" })).Status);
+            var list = await user.Post("/api/mobile/beneficiaries/list");
+            Assert.Equal("People's Bank", (string)list.Data["beneficiaries"].Single()["bank_name"]);
+            Assert.Equal(200, (await user.Post("/api/mobile/beneficiaries/delete", new { id })).Status);
+            Assert.Empty((await user.Post("/api/mobile/beneficiaries/list")).Data["beneficiaries"]);
+        }
 }
 }
