@@ -27,7 +27,10 @@ namespace WelreRix.Tests
             if (token != null)
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var response = await _client.SendAsync(request);
-            var json = JObject.Parse(await response.Content.ReadAsStringAsync());
+            string text = await response.Content.ReadAsStringAsync();
+            if (!text.StartsWith("{"))
+                throw new HttpRequestException($"{path}: {(int)response.StatusCode} {text.Split('\n')[0]}");
+            var json = JObject.Parse(text);
             return new Reply((int)response.StatusCode, (int?)json["code"] ?? 0, json["data"]);
         }
 

@@ -38,13 +38,16 @@ namespace ApplicationCore.Common.Utils
         }
 
         /// <summary>
-        /// Copies a stored file to another path under the root and returns the new stored path.
+        /// Copies a stored file to another path under the root and returns the new stored path; a
+        /// file copied onto itself stays as it is.
         /// </summary>
         public static string CopyFile(string rootPath, string sourcePath, string destinationPath)
         {
+            var source = Path.Combine(rootPath, sourcePath.TrimStart('/'));
             var destination = Path.Combine(rootPath, destinationPath.TrimStart('/'));
             Directory.CreateDirectory(Path.GetDirectoryName(destination));
-            File.Copy(Path.Combine(rootPath, sourcePath.TrimStart('/')), destination, true);
+            if (Path.GetFullPath(source) != Path.GetFullPath(destination))
+                File.Copy(source, destination, true);
             return "/" + destinationPath.TrimStart('/');
         }
 
