@@ -1,6 +1,6 @@
 // Stand-in for the DirectPay CEFT client (DirectPay.CEFT): bank transfers are recorded in memory
-// under their trace, and a transfer a bank would refuse (no account number, an amount not above
-// zero) is answered with success false and the reason.
+// under their trace, and a transfer a bank would refuse (an account number that is not all digits,
+// an amount not above zero) is answered with success false and the reason.
 using System.Collections.Concurrent;
 using System.Globalization;
 using DirectPay.Helpers.Responses;
@@ -36,7 +36,7 @@ namespace DirectPay.CEFT
         {
             if (string.IsNullOrEmpty(trace))
                 return DPSIBaseResponse.Fail(400, "400", "Trace is required");
-            string refusal = string.IsNullOrWhiteSpace(accountNumber) ? "Invalid account number"
+            string refusal = string.IsNullOrWhiteSpace(accountNumber) || !accountNumber.All(char.IsDigit) ? "Invalid account number"
                 : string.IsNullOrWhiteSpace(bankCode) ? "Invalid bank code"
                 : !decimal.TryParse(amount, NumberStyles.Number, CultureInfo.InvariantCulture, out var value) || value <= 0 ? "Invalid amount"
                 : null;

@@ -59,11 +59,11 @@ namespace WelreRix.Tests
             string admin = await Admin();
             Assert.Equal(200, (await _api.Post("/api/backend/ipg-providers/enable-disable", new { Id = 1, Disable = false }, admin)).Status);
             await Approve(admin, "IPG_PROVIDER", "ipg-providers");
-            var rates = new { provider_bank_code = "7481", currency_code = "USD", transaction_rate = 98.5, settlement_rate = 99.0, bank_charge = 0.25, convenience_fee = 1.0, disabled = 0 };
+            var rates = new { provider_bank_code = "7481", currency_code = "LKR", transaction_rate = 1.01, settlement_rate = 1.0, bank_charge = 0, convenience_fee = 0, disabled = 0 };
             Assert.Equal(200, (await _api.Post("/api/backend/ipg-currencies/save", new { provider_bank_code = "7481", currencies = new[] { rates } }, admin)).Status);
             await Approve(admin, "IPG_CURRENCY", "ipg-currencies");
             var list = await _api.Post("/api/backend/ipg-currencies/list", new { provider_bank_code = "7481" }, admin);
-            Assert.Contains(list.Data["currencies"], c => (string)c["currency_code"] == "USD" && (double)c["transaction_rate"] == 98.5);
+            Assert.Contains(list.Data["currencies"], c => (string)c["currency_code"] == "LKR" && (double)c["transaction_rate"] == 1.01);
             var providers = await _api.Post("/api/mobile/ipg-providers/all", new { CurrencyCode = "USD", Amount = 100 });
             Assert.Equal("7481", (string)providers.Data["providerList"].Single()["provider_bank_code"]);
             Assert.Contains("USD", (await _api.Post("/api/mobile/ipg-providers/currencies")).Data.ToString());

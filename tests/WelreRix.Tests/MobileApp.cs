@@ -71,5 +71,15 @@ namespace WelreRix.Tests
         }
 
         public Task<Api.Reply> Post(string path, object body = null) => Api.Post(path, body, Token);
+
+        /// <summary>
+        /// Adds a card through the gateway's add-card page and callback; answers its id.
+        /// </summary>
+        public async Task<string> AddCard()
+        {
+            var payload = await Post("/api/mobile/ipg/add-card-payload");
+            await Api.Post($"/api/mobile/ipg/add-card-callback/{Id}", raw: (string)payload.Data["callback_data"]);
+            return (string)payload.Data["card_id"];
+        }
     }
 }

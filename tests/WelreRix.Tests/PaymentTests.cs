@@ -1,0 +1,79 @@
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using WelreRix.Persistance;
+using Xunit;
+
+namespace WelreRix.Tests
+{
+    /// <summary>
+    /// Payments from the app through the stand-ins of the card gateway, CEFT, billers, Thyaga and
+    /// EChannelling, and their back-office side.
+    /// </summary>
+    [Collection("app")]
+    public class PaymentTests
+    {
+        private readonly AppFactory _app;
+
+        public PaymentTests(AppFactory app)
+        {
+            _app = app;
+        }
+
+        private static object Transfer(string card, string type, string account = "1002003004") => new
+        {
+            TranType = type, AccountNumber = account, AccountType = "LKR", BeneficiaryName = "Kamal Perera", Nickname = "Kamal", CurrencyCode = "USD",
+            Amount = 100, CardID = card, CardBrand = "VISA", BankCode = "7010", ProviderBankCode = "7481", Cvv = "123"
+        };
+
+        private T Db<T>(Func<ApplicationDBContext, T> query)
+        {
+            using var scope = _app.Services.CreateScope();
+            var db = _app.Get<ApplicationDBContext>(scope);
+            var result = query(db);
+            db.SaveChanges();
+            return result;
+        }
+
+        /// <summary>
+        /// Does what the card gateway does after 3-D Secure: posts its result to the callback.
+        /// </summary>
+        private async Task<Api.Reply> ThreeDS(MobileApp user, string service, Api.Reply session)
+        {
+            Assert.True(session.Status == 200, session.Data.ToString());
+            var page = session.Data["data"];
+            return await user.Api.Post($"/api/mobile/{service}/callback-3ds/{(long)page["tranId"]}", raw: (string)page["callback_payload"]);
+        }
+
+        [Fact]
+        public async Task Ceft_transfers_from_the_app()
+        {
+            var user = await new MobileApp(_app).Registered();
+            string card = await user.AddCard();
+            var approximates = await user.Post("/api/mobile/ceft/approximates", new { cardID = card, amount = 100, currencyCode = "USD", accountType = "LKR", tranType = "INSTANT", cardBrand = "VISA", providerBankCode = "7481" });
+            // (100 - 3% card rate - 0.50 bank charge - 1 convenience fee) at the USD rate 360.23
+            Assert.Equal(34401.97, (double)approximates.Data["beneficiary_received_amount_lkr"], 2);
+            Assert.Equal(100.0, (double)approximates.Data["charge_amount"]);
+
+            var instant = await user.Post("/api/mobile/ceft/transfer", Transfer(card, "INSTANT"));
+            Assert.Equal("SUCCESS", (string)instant.Data["status"]);
+            var refused = await user.Post("/api/mobile/ceft/transfer", Transfer(card, "INSTANT", "ACC-1"));
+            Assert.Equal("FAILED", (string)refused.Data["status"]);
+            var scheduled = await user.Post("/api/mobile/ceft/transfer", Transfer(card, "SCHEDULED"));
+            Assert.Equal("PENDING", (string)scheduled.Data["status"]);
+
+            var callback = await ThreeDS(user, "ceft", await user.Post("/api/mobile/ceft/transfer-3ds", Transfer(card, "INSTANT")));
+            Assert.True(callback.Status == 200, callback.Data.ToString());
+            long id = Db(db => db.CeftTransactions.Where(t => t.user_table_id == user.Id).Max(t => t.id));
+            var final = await user.Post("/api/mobile/ceft/final-status", new { TransactionId = id });
+            Assert.Contains("SUCCESS", final.Data.ToString());
+            Assert.Equal(400, (await user.Post("/api/mobile/ceft/transfer-3ds", Transfer(card, "INSTANT"))).Status);
+
+            long failedId = Db(db => db.CeftTransactions.Single(t => t.user_table_id == user.Id && t.account_number == "ACC-1").id);
+            Assert.Equal(200, (await user.Post("/api/mobile/ceft/change-beneficiary", new { TransactionID = failedId, AccountNumber = "5556667778", AccountType = "LKR", BeneficiaryName = "Sunil", BankCode = "7135" })).Status);
+            Assert.Equal(200, (await user.Post("/api/mobile/ceft/request-refund", new { TransactionID = failedId })).Status);
+
+            var history = await user.Post("/api/mobile/history/ceft", new { range = 1, date = DateTime.Today });
+            Assert.Equal(4, history.Data["history"].Count());
+        }
+    }
+}
