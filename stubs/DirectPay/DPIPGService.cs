@@ -41,10 +41,10 @@ namespace DirectPay.IPG
         {
             if (string.IsNullOrEmpty(data.callback_url) || string.IsNullOrEmpty(data.sequence_no))
                 return DPSIBaseResponse.Fail(400, "400", "callback_url and sequence_no are required");
-            string walletId = _walletOfCallback.GetOrAdd(data.callback_url, _ => Guid.NewGuid().ToString("N"));
+            string walletId = _walletOfCallback.GetOrAdd(data.callback_url, _ => Guid.NewGuid().ToString("N")[..16]);
             var card = new CardData
             {
-                card_id = Guid.NewGuid().ToString("N"),
+                card_id = Guid.NewGuid().ToString("N")[..16],
                 card_brand = "VISA",
                 masked_card_number = "4111 **** **** " + Random.Shared.Next(1000, 10000)
             };
@@ -165,7 +165,7 @@ namespace DirectPay.IPG
                     return DPSIBaseResponse.Fail(404, "404", "Card not found in the wallet");
             if (!decimal.TryParse(amount, NumberStyles.Number, CultureInfo.InvariantCulture, out var value) || value <= 0)
                 return DPSIBaseResponse.Fail(400, "400", "Invalid amount");
-            payment = new Payment { Id = Guid.NewGuid().ToString("N"), WalletId = walletId, CardId = cardId, Currency = currency, Amount = value };
+            payment = new Payment { Id = Guid.NewGuid().ToString("N")[..16], WalletId = walletId, CardId = cardId, Currency = currency, Amount = value };
             _payments[payment.Id] = payment;
             return null;
         }

@@ -75,5 +75,42 @@ namespace WelreRix.Tests
             var history = await user.Post("/api/mobile/history/ceft", new { range = 1, date = DateTime.Today });
             Assert.Equal(4, history.Data["history"].Count());
         }
-    }
+    
+        [Fact]
+        public async Task Back_office_ceft_and_the_daily_timer()
+        {
+            var user = await new MobileApp(_app).Registered();
+            string card = await user.AddCard();
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(200, (await user.Post("/api/mobile/ceft/transfer", Transfer(card, "SCHEDULED"))).Status);
+            var ids = Db(db =>
+            {
+                var transfers = db.CeftTransactions.Where(t => t.user_table_id == user.Id).OrderBy(t => t.id).ToList();
+                transfers.ForEach(t => { t.created_at = t.created_at.AddDays(-1); t.initiated_time = t.initiated_time.AddDays(-1); });
+                return transfers.Select(t => t.id).ToArray();
+            });
+            string admin = await _app.Api.SignIn();
+            Assert.Equal(200, (await _app.Api.Post("/api/backend/reports/ceft-settlement/generate", null, admin)).Status);
+            var listed = await _app.Api.Post("/api/backend/ceft/transactions", new { from_date = DateTime.Today.AddDays(-2), to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, admin);
+            foreach (long id in ids)
+                Assert.Contains(Db(db => db.CeftTransactions.Find(id).trace), listed.Data.ToString());
+
+            Assert.Equal(200, (await _app.Api.Post("/api/backend/ceft/hold", new { id = ids[0], description = "Check the sender" }, admin)).Status);
+            var refund = await _app.Api.Post("/api/backend/ceft/refund", new { TransactionID = ids[0] }, admin);
+            Assert.True(refund.Status == 200, refund.Data.ToString());
+            Assert.NotEqual(200, (await _app.Api.Post("/api/backend/ceft/refund", new { TransactionID = ids[0] }, admin)).Status);
+
+            string trace = Db(db => db.CeftTransactions.Find(ids[1]).trace);
+            Assert.Equal(200, (await _app.Api.Post("/api/backend/ceft/manual-fund-transfer", new { trace }, admin)).Status);
+
+            using (var scope = _app.Services.CreateScope())
+            {
+                var timer = _app.Get<EvvoLor.Helpers.Timers.ICEFTFundTransferTimer>(scope);
+                timer.GetType().GetMethod("ScheduledCEFTTimedTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(timer, new object[] { null });
+                for (int i = 0; i < 100 && Db(db => db.CeftTransactions.Find(ids[2]).ceft_payment_status) != "SUCCESS"; i++)
+                    await Task.Delay(100);
+            }
+            Assert.Equal(new[] { "PENDING", "SUCCESS", "SUCCESS" }, Db(db => ids.Select(id => db.CeftTransactions.Find(id).ceft_payment_status).ToArray()));
+        }
+}
 }
