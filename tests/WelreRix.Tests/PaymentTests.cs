@@ -112,5 +112,43 @@ namespace WelreRix.Tests
             }
             Assert.Equal(new[] { "PENDING", "SUCCESS", "SUCCESS" }, Db(db => ids.Select(id => db.CeftTransactions.Find(id).ceft_payment_status).ToArray()));
         }
+
+        [Fact]
+        public async Task Bill_payments_and_saved_billers()
+        {
+            var user = await new MobileApp(_app).Registered();
+            string card = await user.AddCard();
+            var categories = await user.Post("/api/mobile/billers/categories");
+            Assert.Contains(categories.Data["categories"], c => (string)c["logo"] == "/Images/Bill/Categories/Electricity.png");
+            var billers = await user.Post("/api/mobile/billers/billers", new { categoryId = "Electricity" });
+            Assert.Equal(10, (int)billers.Data["billers"].Single()["validations"]["minLength"]);
+            Assert.True((bool)(await user.Post("/api/mobile/billers/validate-account", new { biller_code = "ELEC01", account_number = "1234567890" })).Data["validate"]);
+            Assert.False((bool)(await user.Post("/api/mobile/billers/validate-account", new { biller_code = "ELEC01", account_number = "12" })).Data["validate"]);
+            var approximates = await user.Post("/api/mobile/billers/approximates", new { cardID = card, amount = 5000, currencyCode = "LKR", billerCode = "ELEC01", cardBrand = "VISA", providerBankCode = "7481" });
+            Assert.True(approximates.Status == 200, approximates.Data.ToString());
+
+            object Bill(string account) => new { BillerCode = "ELEC01", BillerName = "City Electricity", AccountNumber = account, Nickname = "Home", CurrencyCode = "LKR", Amount = 5000, CardID = card, CardBrand = "VISA", ProviderBankCode = "7481", Cvv = "123" };
+            var paid = await user.Post("/api/mobile/billers/pay", Bill("1234567890"));
+            Assert.True(paid.Status == 200, paid.Data.ToString());
+            Assert.NotEqual(200, (await user.Post("/api/mobile/billers/pay", Bill("12"))).Status);
+            Assert.Equal("SUCCESS", Db(db => db.BillTransactions.Single(t => t.account_number == "12").ipg_void_status));
+            Assert.Contains("spent", (await user.Post("/api/mobile/billers/wallet-balance")).Data.ToString());
+
+            var callback = await ThreeDS(user, "billers", await user.Post("/api/mobile/billers/pay-3ds", Bill("1234567891")));
+            Assert.True(callback.Status == 200, callback.Data.ToString());
+            long id = Db(db => db.BillTransactions.Single(t => t.account_number == "1234567891").id);
+            Assert.Contains("SUCCESS", (await user.Post("/api/mobile/billers/final-status", new { TransactionId = id })).Data.ToString());
+
+            var biller = new { account_number = "1234567890", biller_code = "ELEC01", biller_name = "City Electricity", nickname = "Home", validations = new { minLength = 10, maxLength = 10, isNum = 1, isMobile = 0 } };
+            Assert.Equal(200, (await user.Post("/api/mobile/billers/save", biller)).Status);
+            Assert.Equal(422, (await user.Post("/api/mobile/billers/save", biller)).Status);
+            long saved = (long)(await user.Post("/api/mobile/billers/saved")).Data.SelectToken("$..id");
+            Assert.Equal(200, (await user.Post("/api/mobile/billers/update", new { Id = saved, account_number = "2234567890", nickname = "Office" })).Status);
+            Assert.Contains("Office", (await user.Post("/api/mobile/billers/saved")).Data.ToString());
+            Assert.Equal(200, (await user.Post("/api/mobile/billers/delete", new { Id = saved })).Status);
+
+            var report = await _app.Api.Post("/api/backend/billers/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
+            Assert.Contains("1234567891", report.Data.ToString());
+        }
 }
 }
