@@ -150,5 +150,33 @@ namespace WelreRix.Tests
             var report = await _app.Api.Post("/api/backend/billers/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
             Assert.Contains("1234567891", report.Data.ToString());
         }
+
+        [Fact]
+        public async Task Gift_vouchers()
+        {
+            var user = await new MobileApp(_app).Registered();
+            string card = await user.AddCard();
+            var products = await user.Post("/api/mobile/thyaga/products");
+            Assert.Equal("/Images/Thyaga/book-shop.png", (string)products.Data["products"][0]["image"]);
+            var approximates = await user.Post("/api/mobile/thyaga/approximates", new { cardID = card, amount_lkr = 5000, currencyCode = "USD", cardBrand = "VISA", providerBankCode = "7481" });
+            Assert.True(approximates.Status == 200, approximates.Data.ToString());
+
+            object Order(int productId) => new
+            {
+                amount = 5000, message = "Happy birthday", mobileNumber = "0771234567", email = "friend@mail.local", productId, receiverName = "Nimali", sendAt = DateTime.Now,
+                sendLater = false, senderName = "Nimal", themeId = 11, viaEmail = true, viaSms = false, cardId = card, cardBrand = "VISA", currencyCode = "USD", providerBankCode = "7481", Cvv = "123"
+            };
+            var placed = await user.Post("/api/mobile/thyaga/place-order", Order(1));
+            Assert.True(placed.Status == 200, placed.Data.ToString());
+            Assert.NotEqual(200, (await user.Post("/api/mobile/thyaga/place-order", Order(99))).Status);
+
+            var callback = await ThreeDS(user, "thyaga", await user.Post("/api/mobile/thyaga/place-order-3ds", Order(2)));
+            Assert.True(callback.Status == 200, callback.Data.ToString());
+            long id = Db(db => db.ThyagaTransactions.Where(t => t.user_table_id == user.Id).Max(t => t.id));
+            Assert.Contains("SUCCESS", (await user.Post("/api/mobile/thyaga/final-status", new { TransactionId = id })).Data.ToString());
+
+            var report = await _app.Api.Post("/api/backend/thyaga/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
+            Assert.Contains(Db(db => db.ThyagaTransactions.Find(id).trace), report.Data.ToString());
+        }
 }
 }
