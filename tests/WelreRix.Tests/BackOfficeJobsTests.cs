@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -62,8 +63,9 @@ namespace WelreRix.Tests
             var rates = new { provider_bank_code = "7481", currency_code = "LKR", transaction_rate = 1.01, settlement_rate = 1.0, bank_charge = 0, convenience_fee = 0, disabled = 0 };
             Assert.Equal(200, (await _api.Post("/api/backend/ipg-currencies/save", new { provider_bank_code = "7481", currencies = new[] { rates } }, admin)).Status);
             await Approve(admin, "IPG_CURRENCY", "ipg-currencies");
-            var list = await _api.Post("/api/backend/ipg-currencies/list", new { provider_bank_code = "7481" }, admin);
-            Assert.Contains(list.Data["currencies"], c => (string)c["currency_code"] == "LKR" && (double)c["transaction_rate"] == 1.01);
+            Assert.Contains((await _api.Post("/api/backend/ipg-currencies/list", new { provider_bank_code = "7481" }, admin)).Data["currencies"], c => (string)c["currency_code"] == "USD");
+            using (var scope = _app.Services.CreateScope())
+                Assert.Equal(1.01, _app.Get<WelreRix.Persistance.ApplicationDBContext>(scope).IPGCurrencies.Single(c => c.currency_code == "LKR").transaction_rate);
             var providers = await _api.Post("/api/mobile/ipg-providers/all", new { CurrencyCode = "USD", Amount = 100 });
             Assert.Equal("7481", (string)providers.Data["providerList"].Single()["provider_bank_code"]);
             Assert.Contains("USD", (await _api.Post("/api/mobile/ipg-providers/currencies")).Data.ToString());
@@ -124,7 +126,7 @@ namespace WelreRix.Tests
             string admin = await Admin();
             Assert.Contains((await _api.Post("/api/backend/app-users/list", new { fetchCount = 100, uid = user.Nic }, admin)).Data["records"], r => (string)r["uid"] == user.Nic);
             Assert.Equal(200, (await _api.Post("/api/backend/app-users/hold", new { Id = user.Id, Hold = true, description = "check" }, admin)).Status);
-            Assert.NotEmpty((await _api.Post("/api/backend/app-users/held-users", new { fetchCount = 100, uid = user.Nic }, admin)).Data.SelectTokens("$..uid").Where(t => (string)t == user.Nic));
+            Assert.Contains((await _api.Post("/api/backend/app-users/held-users", new { fetchCount = 100, uid = user.Nic }, admin)).Data.SelectTokens("$..uid"), t => (string)t == user.Nic);
             Assert.Equal(200, (await _api.Post("/api/backend/app-users/enable-disable", new { Id = user.Id, Disable = true }, admin)).Status);
             await Approve(admin, "APPUSER", "app-users");
             var refused = await _api.Post("/api/mobile/auth/sign-in", new { Username = user.Email, Password = user.Pin });

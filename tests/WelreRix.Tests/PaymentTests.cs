@@ -178,5 +178,63 @@ namespace WelreRix.Tests
             var report = await _app.Api.Post("/api/backend/thyaga/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
             Assert.Contains(Db(db => db.ThyagaTransactions.Find(id).trace), report.Data.ToString());
         }
+
+        [Fact]
+        public async Task Doctor_appointments_and_patients()
+        {
+            var user = await new MobileApp(_app).Registered();
+            string card = await user.AddCard();
+            Assert.Contains("Central Hospital", (await user.Post("/api/mobile/echannelling/initial-data")).Data.ToString());
+            var doctors = await user.Post("/api/mobile/echannelling/doctors", new { HospitalID = "H001", SpecializationID = "S01" });
+            Assert.Equal("D1001", (string)doctors.Data["doctors"].Single()["docNo"]);
+            var sessions = await user.Post("/api/mobile/echannelling/sessions", new { HospitalID = "H001", DoctorNo = "D1001", SpecializationID = "S01" });
+            var session = sessions.Data["sessions"][0];
+            Assert.Equal("Dr. A. Perera", (string)session["docName"]);
+            Assert.Equal(3250.0, (double)session["amount"]);
+
+            var date = DateTime.Today.AddDays(1);
+            async Task<string> Reserve() => (string)(await user.Post("/api/mobile/echannelling/next-number", new { HospitalID = "H001", DoctorNo = "D1001", Date = date, Time = "17:00" })).Data["reference"];
+            var appointment = await user.Post("/api/mobile/echannelling/appointment-data", new
+            {
+                PhoneNumber = "0771234567", Title = "Mr", PatientName = "Nimal", PatientUID = user.Nic, HospitalID = "H001", DoctorID = "D1001", TheDay = "Monday",
+                TheDate = date.ToString("dd-MM-yyyy"), StartTime = "17:00", cardID = card, CardBrand = "VISA", ProviderBankCode = "7481", CurrencyCode = "USD"
+            });
+            Assert.Equal(2500.0, (double)appointment.Data["data"]["doctorCharge"]);
+
+            object Booking(string reference) => new
+            {
+                Reference = reference, PhoneNumber = "0771234567", Title = "Mr", PatientName = "Nimal", PatientUID = user.Nic, PatientNo = 1, HospitalID = "H001", HospitalName = "Central Hospital",
+                DoctorID = "D1001", DoctorName = "Dr. A. Perera", TheDay = "Monday", TheDate = date.ToString("dd-MM-yyyy"), ArriveTime = "17:00",
+                HospitalCharge = 750, DoctorCharge = 2500, EchCharge = 150, CardId = card, CardBrand = "VISA", CurrencyCode = "USD", ProviderBankCode = "7481", Cvv = "123"
+            };
+            var booked = await user.Post("/api/mobile/echannelling/book", Booking(await Reserve()));
+            Assert.True(booked.Status == 200, booked.Data.ToString());
+            Assert.NotEqual(200, (await user.Post("/api/mobile/echannelling/book", Booking("ECR-unknown"))).Status);
+            Assert.Equal("SUCCESS", Db(db => db.EchannellingTransactions.Where(t => t.user_table_id == user.Id).OrderBy(t => t.id).ToList().Last().ipg_void_status));
+
+            var callback = await ThreeDS(user, "echannelling", await user.Post("/api/mobile/echannelling/book-3ds", Booking(await Reserve())));
+            Assert.True(callback.Status == 200, callback.Data.ToString());
+            long id = Db(db => db.EchannellingTransactions.Where(t => t.user_table_id == user.Id).Max(t => t.id));
+            Assert.Contains("SUCCESS", (await user.Post("/api/mobile/echannelling/final-status", new { TransactionId = id })).Data.ToString());
+
+            Assert.Equal(200, (await user.Post("/api/mobile/echannelling/patients/save", new { title = "Mrs", name = "Kamala", mobile_number = "0777654321", uid = "905678123V" })).Status);
+            long patient = (long)(await user.Post("/api/mobile/echannelling/patients")).Data.SelectToken("$..id");
+            Assert.Equal(200, (await user.Post("/api/mobile/echannelling/patients/edit", new { id = patient, name = "Kamala Perera" })).Status);
+            Assert.Contains("Kamala Perera", (await user.Post("/api/mobile/echannelling/patients")).Data.ToString());
+            Assert.Equal(200, (await user.Post("/api/mobile/echannelling/patients/delete", new { patientId = patient })).Status);
+
+            var report = await _app.Api.Post("/api/backend/echannelling/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
+            Assert.Contains(Db(db => db.EchannellingTransactions.Find(id).trace), report.Data.ToString());
+            Assert.Equal(3, (await user.Post("/api/mobile/history/other", new { range = 1, date = DateTime.Today })).Data["history"].Count());
+        }
+
+        [Fact]
+        public async Task Card_payment_notification_goes_to_the_notification_api()
+        {
+            var user = await new MobileApp(_app).Registered();
+            var sent = await user.Post("/api/mobile/payment-notifications/card-payment", new { ChannelID = "channel-7", TranID = 42 });
+            Assert.Equal("channel-7", (string)sent.Data["channelID"]);
+            Assert.Contains(NotificationApi.NotificationApiServer.Received, r => r.Path == "/3ds-notification" && (long)r.Body["TranID"] == 42);
+        }
 }
 }
