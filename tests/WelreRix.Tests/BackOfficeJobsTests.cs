@@ -51,7 +51,8 @@ namespace WelreRix.Tests
             Assert.Equal(422, (await _api.Post("/api/backend/banks/create", new { bank_code = "7287", bank_name = "Again", logo = Image, disabled = 0 }, admin)).Status);
             await Approve(admin, "BANK", "banks");
             var bank = (await _api.Post("/api/mobile/reference/banks")).Data["banks"].Single(b => (string)b["bank_code"] == "7287");
-            Assert.True(File.Exists(Path.Combine(_app.Services.GetService(typeof(Microsoft.AspNetCore.Hosting.IWebHostEnvironment)) is Microsoft.AspNetCore.Hosting.IWebHostEnvironment env ? env.WebRootPath : "", ((string)bank["logo"]).TrimStart('/'))));
+            string webRoot = _app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.IWebHostEnvironment>().WebRootPath;
+            Assert.True(File.Exists(Path.Combine(webRoot, ((string)bank["logo"]).TrimStart('/'))));
         }
 
         [Fact]
