@@ -64,8 +64,10 @@ namespace EChannelling
             => Answer(token, () => new ECSuccessSessionData
             {
                 result = Find(request.hosID, request.specID, request.docNo)
-                    .SelectMany(d => Enumerable.Range(1, 7).Select(i => (Doctor: d, Date: DateTime.Today.AddDays(i))))
-                    .ToDictionary(s => $"{s.Doctor.DocNo}-{s.Doctor.HosId}-{s.Date:yyyyMMdd}", s => new ECSuccessSessionData.SessionData
+                    .SelectMany(d => Enumerable.Range(1, 7).Select(i => (Doctor: d, Day: DateTime.Today.AddDays(i))))
+                    .Select(s => (s.Doctor, s.Day, Date: s.Day.ToString("dd-MM-yyyy")))
+                    .Select(s => (s.Doctor, s.Day, s.Date, Booked: _numbers.GetValueOrDefault(Key(s.Doctor.HosId, s.Doctor.DocNo, s.Date, s.Doctor.StartTime))))
+                    .ToDictionary(s => $"{s.Doctor.DocNo}-{s.Doctor.HosId}-{s.Day:yyyyMMdd}", s => new ECSuccessSessionData.SessionData
                     {
                         appTimeInterval = AppTimeInterval,
                         hosFee = s.Doctor.HosFee,
@@ -78,10 +80,10 @@ namespace EChannelling
                         specID = s.Doctor.SpecID,
                         startTime = s.Doctor.StartTime,
                         maxPatient = s.Doctor.MaxPatient,
-                        nextNo = _numbers.GetValueOrDefault(Key(s.Doctor.HosId, s.Doctor.DocNo, s.Date.ToString("dd-MM-yyyy"), s.Doctor.StartTime)) + 1,
-                        activePatient = _numbers.GetValueOrDefault(Key(s.Doctor.HosId, s.Doctor.DocNo, s.Date.ToString("dd-MM-yyyy"), s.Doctor.StartTime)).ToString(),
-                        appDate = s.Date.ToString("dd-MM-yyyy"),
-                        appDay = s.Date.DayOfWeek.ToString(),
+                        nextNo = s.Booked + 1,
+                        activePatient = s.Booked.ToString(),
+                        appDate = s.Date,
+                        appDay = s.Day.DayOfWeek.ToString(),
                         remarks = ""
                     })
             });
