@@ -37,7 +37,7 @@ namespace WelreRix.Tests
             await Approve(admin, "BRANCH", "branches");
             var branch = (await _api.Post("/api/backend/branches/list", null, admin)).Data["records"].Single(b => (string)b["branch_code"] == "B77");
             long id = (long)branch["id"];
-            Assert.Equal(200, (await _api.Post("/api/backend/branches/get-for-edit", new { Id = id }, admin)).Status);
+            Assert.Equal("B77", (string)(await _api.Post("/api/backend/branches/get-for-edit", new { Id = id }, admin)).Data["branch"]["branch_code"]);
             Assert.Equal(200, (await _api.Post("/api/backend/branches/edit", new { id, branch_code = "B77", branch_name = "Galle Fort", address = "Galle", disabled = 0 }, admin)).Status);
             await Approve(admin, "BRANCH", "branches");
             Assert.Contains((await _api.Post("/api/backend/branches/list", null, admin)).Data["records"], b => (string)b["branch_name"] == "Galle Fort");
@@ -118,6 +118,9 @@ namespace WelreRix.Tests
             var check = await _api.Post("/api/mobile/app-version/check", new { platform = "IOS", version = "1.0.1+1" });
             Assert.True((bool)check.Data["force_update"]);
             Assert.Equal("2.0.0+9", (string)check.Data["latestAppVersion"]);
+            Assert.Equal(200, (await _api.Post("/api/backend/app-versions/create", new { AppVersion = "2.1.0+10", Platforms = new[] { "IOS" }, ForceUpdate = 0 }, admin)).Status);
+            await Approve(admin, "APPVERSION", "app-versions");
+            Assert.False((bool)(await _api.Post("/api/mobile/app-version/check", new { platform = "IOS", version = "2.1.0+10" })).Data["force_update"]);
         }
 
         [Fact]
@@ -127,7 +130,11 @@ namespace WelreRix.Tests
             string admin = await Admin();
             Assert.Contains((await _api.Post("/api/backend/app-users/list", new { fetchCount = 100, uid = user.Nic }, admin)).Data["records"], r => (string)r["uid"] == user.Nic);
             Assert.Equal(200, (await _api.Post("/api/backend/app-users/hold", new { Id = user.Id, Hold = true, description = "check" }, admin)).Status);
+            await Approve(admin, "APPUSER", "app-users");
             Assert.Contains((await _api.Post("/api/backend/app-users/held-users", new { fetchCount = 100, uid = user.Nic }, admin)).Data.SelectTokens("$..uid"), t => (string)t == user.Nic);
+            Assert.Equal(200, (await _api.Post("/api/backend/app-users/enable-disable", new { Id = user.Id, Disable = true }, admin)).Status);
+            Assert.Equal(200, (await _api.Post("/api/backend/app-users/approval", new { actionTaken = "reject", changeRequestId = _app.PendingChange("APPUSER") }, admin)).Status);
+            Assert.Equal(200, (await _api.Post("/api/mobile/auth/sign-in", new { Username = user.Email, Password = user.Pin })).Status);
             Assert.Equal(200, (await _api.Post("/api/backend/app-users/enable-disable", new { Id = user.Id, Disable = true }, admin)).Status);
             await Approve(admin, "APPUSER", "app-users");
             var refused = await _api.Post("/api/mobile/auth/sign-in", new { Username = user.Email, Password = user.Pin });

@@ -29,7 +29,8 @@ namespace WelreRix.Responses.Backend
                 id = x.id,
                 type = x.type,
                 level = x.level,
-                user = x.description,
+                user = x.user,
+                description = x.description,
                 created_at = (x.created_at != DateTime.MinValue) ? x.created_at.ToString("yyyy-MM-dd HH:mm:ss") : "-",
             }).ToList();
 
@@ -38,8 +39,7 @@ namespace WelreRix.Responses.Backend
             base.GenerateResponseInt(new { records = logs, fields = fields, datarecords = _datarecords }, responseCode: responseCode, status: statusCode);
         }
         /// <summary>
-        /// The "description" column has no value in CustomRecord because it is never set when
-        /// records are built.
+        /// The report's columns; each dataKey names a CustomRecord property.
         /// </summary>
         private List<ReportItem> fields = new List<ReportItem>() {
             new ReportItem(){header = "ID", dataKey = "id", type = ReportItemTypes.STRING },

@@ -32,7 +32,7 @@ namespace WelreRix.Responses.Backend
             new ReportItem(){header = "Status", dataKey = "status", type = ReportItemTypes.STRING },
             new ReportItem(){header = "App User Status", dataKey = "app_user_status", type = ReportItemTypes.STRING },
             new ReportItem(){header = "Wallet ID", dataKey = "wallet_id", type = ReportItemTypes.STRING },
-            new ReportItem(){header = "Hold User Description", dataKey = "hold_user_description", type = ReportItemTypes.STRING },
+            new ReportItem(){header = "Hold User Description", dataKey = "user_hold_reason", type = ReportItemTypes.STRING },
             new ReportItem(){header = "Last Login At", dataKey = "updated_at", type = ReportItemTypes.STRING },
             new ReportItem(){header = "Registered At", dataKey = "created_at", type = ReportItemTypes.STRING }
         };

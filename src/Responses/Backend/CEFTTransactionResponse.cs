@@ -70,14 +70,14 @@ namespace WelreRix.Responses.Backend
                 card_payment_status = x.card_payment_status,
                 ceft_payment_time = x.ceft_payment_time != DateTime.MinValue ? x.ceft_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                 ceft_payment_status = x.ceft_payment_status,
+                ipg_refund_payment_time = x.ipg_refund_payment_time != DateTime.MinValue ? x.ipg_refund_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
+                ipg_refund_status = x.ipg_refund_status,
                 created_at = x.created_at != DateTime.MinValue ? x.created_at.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                 updated_at = x.updated_at != DateTime.MinValue ? x.updated_at.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                 uid = mobileUsers.FirstOrDefault(m=>m.id == x.user_table_id)?.uid ?? string.Empty
 
             }).ToList();
 
-            // The ipg_refund_payment_time column has no matching property, and ipg_refund_status
-            // is never set, so both come out blank.
             var responseData = new
             {
                 countries,
@@ -110,6 +110,7 @@ namespace WelreRix.Responses.Backend
             public string card_payment_status { get; set; }
             public string ceft_payment_time { get; set; }
             public string ceft_payment_status { get; set; }
+            public string ipg_refund_payment_time { get; set; }
             public string ipg_refund_status { get; set; }
             public string created_at { get; set; }
             public string updated_at { get; set; }

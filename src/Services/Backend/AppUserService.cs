@@ -78,6 +78,7 @@ namespace WelreRix.Services.Backend
                 await _dbContext.SaveChangesAsync();
 
                 MobileUser original_record = (MobileUser)mobileUser.Clone();
+                mobileUser = (MobileUser)mobileUser.Clone();
                 mobileUser.disabled = request.Disable ? 1 : 0;
 
                 // Create a changeRequest
@@ -208,6 +209,7 @@ namespace WelreRix.Services.Backend
                 await _dbContext.SaveChangesAsync();
 
                 MobileUser original_record = (MobileUser)mobileUser.Clone();
+                mobileUser = (MobileUser)mobileUser.Clone();
                 mobileUser.hold = request.Hold ? 1 : 0;
                 mobileUser.hold_description = request.description;
 

@@ -214,7 +214,7 @@ class BranchService : IBranchService
         else
         {
             await _ActivityLog.Info(ActivityTypes.VIEW, "get branch for edit request: " + @"role" + " - " + branch.branch_code, request.Auth.Username);
-            return BaseResponse.GenerateResponse(new { message = @"Success" }, ResponseCode.Success, System.Net.HttpStatusCode.OK);
+            return BaseResponse.GenerateResponse(new { message = @"Success", branch = branch }, ResponseCode.Success, System.Net.HttpStatusCode.OK);
         }
     }
 

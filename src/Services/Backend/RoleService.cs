@@ -193,6 +193,7 @@ namespace WelreRix.Services.Backend
                     type = _Module,
                     pending_action = PendingActions.UPDATE,
                     auth_action = AuthActions.PENDING,
+                    original_id = (int)request.id,
                     original_record = JsonConvert.SerializeObject(originalRecord),
                     new_record = JsonConvert.SerializeObject(t1),
                     requested_branch_code = request.Auth.Branch,

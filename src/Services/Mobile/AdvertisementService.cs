@@ -163,8 +163,9 @@ class AdvertisementService : IAdvertisementService
         // database and becomes original_record.
         Advertisement originalAdvertisement = (Advertisement)advertisement.Clone();
 
-        // These changes go to the tracked entity, but only the locked flag is meant to be saved;
-        // the new values reach the table only through approval.
+        // These changes go to a second, untracked clone, so only the locked flag is saved; the new
+        // values reach the table only through approval.
+        advertisement = (Advertisement)advertisement.Clone();
         advertisement.title = request.title;
         advertisement.countries = request.countries;
         advertisement.valid_from = request.valid_from;
@@ -235,8 +236,7 @@ class AdvertisementService : IAdvertisementService
 
         _dbContext.ChangeRequests.Add(changeRequest);
 
-        // Find returns the same tracked instance as above, so when SaveChanges runs it also writes
-        // the edited fields onto the locked row.
+        // The tracked row, which takes only the lock; the edited fields stay in new_record.
         Advertisement? locked = _dbContext.Advertisements.Find(request.id);
 
         // locked = 1 blocks any further edit until the request is approved or rejected.

@@ -46,11 +46,10 @@ namespace WelreRix.Services.Mobile
             String latestAppVersion = request.version;
 
             //find current version for specified platform
-            existingMobileAppVersion = _dbContext.MobileAppVersions.Where(x => x.disabled == 0).ToList().Where(x => x.platforms.Any(b => b == request.platform)).FirstOrDefault();
+            existingMobileAppVersion = _dbContext.MobileAppVersions.Where(x => x.disabled == 0).ToList().Where(x => x.platforms.Any(b => b == request.platform) && x.version == request.version).FirstOrDefault();
 
-            // With no match, fromDate stays DateTime.MinValue, so every enabled row is scanned.
-            // None of them lists the platform, so updatedVersion stays empty and the phone's own
-            // version is echoed back.
+            // With no match (a version not listed for the platform), fromDate stays
+            // DateTime.MinValue, so every enabled row of the platform is scanned.
             if (existingMobileAppVersion != null)
             {
                 fromDate = existingMobileAppVersion.created_at;

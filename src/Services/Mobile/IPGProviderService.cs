@@ -158,12 +158,11 @@ namespace WelreRix.Services.Mobile
                 await _dbContext.SaveChangesAsync();
 
                 // The clone is taken after locked was set, so both snapshots record locked as 1.
-                // The disabled value is then changed only on the tracked entity.
+                // The disabled value is then changed only on a second, untracked clone.
                 IPGProvider providerOG = (IPGProvider)provider.Clone();
 
-                // This change to the tracked entity is saved together with the change request, so
-                // the disabled flag is written to the provider straight away. Approval then writes
-                // the same value again.
+                // The stored provider keeps its disabled flag until Approval applies new_record.
+                provider = (IPGProvider)provider.Clone();
                 provider.disabled = request.Disable ? 1 : 0;
 
                 ChangeRequest changeRequest = new ChangeRequest
@@ -178,7 +177,7 @@ namespace WelreRix.Services.Mobile
                 };
 
                 _dbContext.ChangeRequests.Add(changeRequest);
-                // Saves the new change request and the disabled change made above.
+                // Saves the new change request only.
                 await _dbContext.SaveChangesAsync();
                 _log.Info("DisableIPGProvider", "Sent for approval", false);
                 await _ActivityLog.Warning(ActivityTypes.UPDATE, "IPG Provider disable request : bank code - " + provider.provider_bank_code, request.Auth.Username);
@@ -249,8 +248,7 @@ namespace WelreRix.Services.Mobile
                     ChangeRequest changeRequestObj = _dbContext.ChangeRequests.Find(changeRequest.id);
                     changeRequestObj.auth_action = AuthActions.REJECTED;
                     changeRequestObj.authenticated_by = request.Auth.Username;
-                    // A rejection only clears the lock. The disabled value written by
-                    // EnableDisable is left as it is.
+                    // A rejection only clears the lock; the disabled value was never written.
                     if (changeRequest.pending_action == PendingActions.UPDATE)
                     {
                         IPGProvider iPGProvider = _dbContext.IPGProviders.Find(provider.id);

@@ -186,7 +186,7 @@ namespace WelreRix.Services.Mobile
                     {
                         return BaseResponse.GenerateResponse(
                             new MessageCodeResponse("Invalid Request", Constants.RESPONSE_CODE_FAILED_OTP_RESEND_ERROR_EXCEED_LATEST_OTP_RESEND_DURATION),
-                            Constants.RESPONSE_CODE_FAILED_OTP_RESEND_ERROR,
+                            Constants.RESPONSE_CODE_FAILED_OTP_RESEND_ERROR_EXCEED_LATEST_OTP_RESEND_DURATION,
                             System.Net.HttpStatusCode.UnprocessableEntity);
                     }
                 }

@@ -130,28 +130,43 @@ namespace ApplicationCore.Common.Utils
 
         /// <summary>
         /// RSA PKCS#1 v1.5 SHA-256 signature (base64) over the UTF-8 data, with a PEM public key
-        /// (the Android form).
+        /// (the Android form). A missing or malformed signature or key does not verify.
         /// </summary>
         public static bool VerifySignature(string publicKeyPem, string signature, string data)
         {
-            using var rsa = RSA.Create();
-            rsa.ImportFromPem(publicKeyPem);
-            return rsa.VerifyData(Encoding.UTF8.GetBytes(data), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            try
+            {
+                using var rsa = RSA.Create();
+                rsa.ImportFromPem(publicKeyPem);
+                return rsa.VerifyData(Encoding.UTF8.GetBytes(data), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            }
+            catch (Exception e) when (e is FormatException or ArgumentException or CryptographicException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
         /// ECDSA P-256 SHA-256 signature (base64, DER) over the UTF-8 data, with the base64 public
-        /// key as the device exports it (the iOS form): the uncompressed point 04|X|Y.
+        /// key as the device exports it (the iOS form): the uncompressed point 04|X|Y. A missing or
+        /// malformed signature or key does not verify.
         /// </summary>
         public static bool VerifySignature2(string publicKey, string signature, string data)
         {
-            var point = Convert.FromBase64String(publicKey);
-            using var ecdsa = ECDsa.Create(new ECParameters
+            try
             {
-                Curve = ECCurve.NamedCurves.nistP256,
-                Q = new ECPoint { X = point[1..33], Y = point[33..65] }
-            });
-            return ecdsa.VerifyData(Encoding.UTF8.GetBytes(data), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence);
+                var point = Convert.FromBase64String(publicKey);
+                using var ecdsa = ECDsa.Create(new ECParameters
+                {
+                    Curve = ECCurve.NamedCurves.nistP256,
+                    Q = new ECPoint { X = point[1..33], Y = point[33..65] }
+                });
+                return ecdsa.VerifyData(Encoding.UTF8.GetBytes(data), Convert.FromBase64String(signature), HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence);
+            }
+            catch (Exception e) when (e is FormatException or ArgumentException or CryptographicException)
+            {
+                return false;
+            }
         }
     }
 }
