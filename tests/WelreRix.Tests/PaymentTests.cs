@@ -149,6 +149,9 @@ namespace WelreRix.Tests
 
             var report = await _app.Api.Post("/api/backend/billers/transactions", new { from_date = DateTime.Today, to_date = DateTime.Today.AddDays(1), user_uid = user.Nic }, await _app.Api.SignIn());
             Assert.Contains("1234567891", report.Data.ToString());
+            var voided = report.Data["data_list"].Single(r => (string)r["account_number"] == "12");
+            Assert.Equal(Db(db => db.BillTransactions.Single(t => t.account_number == "12").ipg_void_tran_id), (string)voided["ipg_void_tran_id"]);
+            Assert.NotNull((string)voided["refund_commission"]);
         }
 
         [Fact]

@@ -226,6 +226,7 @@ namespace WelreRix.Responses.Backend
             public string bill_transaction_id { get; set; }
             public string ipg_void_payment_time { get; set; }
             public string ipg_void_status { get; set; }
+            public string ipg_void_tran_id { get; set; }
 
             /// <summary>
             /// Kept on the row to tie it to its payer, but no header points at it, so it is not a
@@ -267,6 +268,7 @@ namespace WelreRix.Responses.Backend
                     exchange_rate_lkr = string.Format("{0:N4}", x.exchange_rate_lkr),
                     ipg_commission = string.Format("{0:N4}", x.ipg_commission),
                     bank_charge = string.Format("{0:N4}", x.bank_charge),
+                    refund_commission = string.Format("{0:N4}", x.refund_commission),
                     beneficiary_received_amount_lkr = string.Format("{0:N4}", x.beneficiary_received_amount_lkr),
                     card_payment_time = x.card_payment_time != DateTime.MinValue ? x.card_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                     card_payment_status = x.card_payment_status,
@@ -278,6 +280,7 @@ namespace WelreRix.Responses.Backend
                     bill_transaction_id = x.bill_transaction_id,
                     ipg_void_payment_time = x.ipg_void_payment_time != DateTime.MinValue ? x.ipg_void_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                     ipg_void_status = x.ipg_void_status,
+                    ipg_void_tran_id = x.ipg_void_tran_id,
                     uid = mobileUsers.FirstOrDefault(m => m.id == x.user_table_id)?.uid ?? string.Empty,
                     created_at = x.created_at.ToString("yyyy-MM-dd HH:mm:ss"),
                     updated_at = x.updated_at.ToString("yyyy-MM-dd HH:mm:ss")

@@ -267,8 +267,10 @@ namespace WelreRix.Responses.Backend
 
             public string? ipg_void_payment_time { get; set; }
             public string ipg_void_status { get; set; }
+            public string ipg_void_tran_id { get; set; }
             public string? ipg_refund_payment_time { get; set; }
             public string? ipg_refund_status { get; set; }
+            public string ipg_refund_tran_id { get; set; }
             public bool refund_requested { get; set; }
             public string created_at { get; set; }
             public string updated_at { get; set; }
@@ -314,8 +316,10 @@ namespace WelreRix.Responses.Backend
                     ceft_try_count = x.ceft_try_count,
                     ipg_void_payment_time = x.ipg_void_payment_time != DateTime.MinValue ? x.ipg_void_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                     ipg_void_status = x.ipg_void_status,
+                    ipg_void_tran_id = x.ipg_void_tran_id,
                     ipg_refund_payment_time = x.ipg_refund_payment_time != DateTime.MinValue ? x.ipg_refund_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                     ipg_refund_status = x.ipg_refund_status,
+                    ipg_refund_tran_id = x.ipg_refund_tran_id,
                     refund_requested = x.refund_requested,
                     user_table_id = x.user_table_id,
                     uid = mobileUsers.FirstOrDefault(m => m.id == x.user_table_id)?.uid ?? string.Empty,

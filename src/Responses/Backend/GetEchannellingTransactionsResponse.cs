@@ -274,6 +274,7 @@ namespace WelreRix.Responses.Backend
 
             public string ipg_void_payment_time { get; set; }
             public string ipg_void_status { get; set; }
+            public string ipg_void_tran_id { get; set; }
             /// <summary>
             /// Ties the row to its payer in mobileUsers. This is not a visible column.
             /// </summary>
@@ -328,6 +329,7 @@ namespace WelreRix.Responses.Backend
                     ec_booking_description = x.ec_booking_description,
                     ipg_void_payment_time = x.ipg_void_payment_time != DateTime.MinValue ? x.ipg_void_payment_time.ToString("yyyy-MM-dd HH:mm:ss") : "-",
                     ipg_void_status = x.ipg_void_status,
+                    ipg_void_tran_id = x.ipg_void_tran_id,
                     user_table_id = x.user_table_id,
                     uid = mobileUsers.FirstOrDefault(m => m.id == x.user_table_id)?.uid ?? string.Empty,
                     created_at = x.created_at.ToString("yyyy-MM-dd HH:mm:ss"),

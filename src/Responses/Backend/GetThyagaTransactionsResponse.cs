@@ -96,6 +96,7 @@ namespace WelreRix.Responses.Backend
                 thyaga_transaction_id = x.thyaga_transaction_id,
                 ipg_void_payment_time = (x.ipg_void_payment_time == DateTime.MinValue) ? "-" : x.ipg_void_payment_time.ToString("yyyy-MM-dd HH:mm:ss"),
                 ipg_void_status = x.ipg_void_status,
+                ipg_void_tran_id = x.ipg_void_tran_id,
                 uid = mobileUsers.FirstOrDefault(m => m.id == x.user_table_id)?.uid ?? string.Empty,
                 created_at = x.created_at.ToString("yyyy-MM-dd HH:mm:ss"),
                 updated_at = x.updated_at.ToString("yyyy-MM-dd HH:mm:ss")
@@ -139,6 +140,7 @@ namespace WelreRix.Responses.Backend
             public string thyaga_transaction_id { get; set; }
             public string ipg_void_payment_time { get; set; }
             public string ipg_void_status { get; set; }
+            public string ipg_void_tran_id { get; set; }
             public long user_table_id { get; set; }
             public string created_at { get; set; }
             public string updated_at { get; set; }

@@ -38,15 +38,16 @@ namespace WelreRix.Responses.Backend
                 {
                     var d1 = JsonConvert.DeserializeObject<IPGCurrencyCR>(request.original_record);
                     record.originalRecord = d1;
+                    if (d1.provider_bank_code == provider.provider_bank_code)
+                        isAdded = true;
                 }
 
                 if (request.new_record != "" && request.new_record != null) // send if new record is not null
                 {
                     var d = JsonConvert.DeserializeObject<IPGCurrencyCR>(request.new_record);
                     record.newRecord = d;
-                    // A request is listed only when its new record names this provider's bank
-                    // code; requests without a new record are always dropped, whatever their
-                    // original record holds.
+                    // A request is listed when its original or new record names this provider's
+                    // bank code.
                     if (d.provider_bank_code == provider.provider_bank_code)
                         isAdded = true;
                 }

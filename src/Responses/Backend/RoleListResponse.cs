@@ -77,11 +77,11 @@ namespace WelreRix.Responses.Backend
 
             RoleRecord customUser = new RoleRecord();
             // The level title comes from the user levels passed in; if none matches
-            // role.user_level, userLevelObject is null and the title read below throws.
+            // role.user_level, the title is left empty.
             var userLevelObject = _dbUserLevels.FirstOrDefault(l => l.level == role.user_level);
             customUser.id = new DataProperty { type = CRPropertyTypes.STRING, value = role.id };
             customUser.user_type = new DataProperty { header = "User Type", type = CRPropertyTypes.STRING, value = role.user_type };
-            customUser.user_level = new DataProperty { header = "User Level", type = CRPropertyTypes.STRING, value = userLevelObject.title };
+            customUser.user_level = new DataProperty { header = "User Level", type = CRPropertyTypes.STRING, value = userLevelObject?.title };
             customUser.role_name = new DataProperty { header = "Role Name", type = CRPropertyTypes.STRING, value = role.role_name };
             customUser.permissions = new DataProperty { header = "Permissions", type = CRPropertyTypes.STRING_ARRAY, value = role.permissions };
             // Only disabled == 1 shows as Inactive; any other value, including null-like defaults,
