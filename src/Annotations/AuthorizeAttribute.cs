@@ -18,11 +18,6 @@ namespace WelreRix.Annotations
     {
         private string[] Permissions;
         private string Role;
-        /// <summary>
-        /// Kept in a field on the attribute instance, which the framework may reuse across
-        /// requests.
-        /// </summary>
-        private AuthData authData;
 
         public AuthorizeAttribute()
         {
@@ -45,7 +40,9 @@ namespace WelreRix.Annotations
                 bool isValid = true;
                 string error = "";
                 // Get Parameters
-                this.authData = context.HttpContext.Items["AuthData"] as AuthData;
+                // Kept local, because the framework may reuse this attribute instance across
+                // concurrent requests.
+                var authData = context.HttpContext.Items["AuthData"] as AuthData;
                 // Takes the part after the last space, so both "Bearer x" and a bare token work; a
                 // missing header gives null.
                 var token = context.HttpContext.Request.Headers["Authorization"].FirstOrDefault()?.Split(" ").Last();
@@ -58,14 +55,14 @@ namespace WelreRix.Annotations
                         error = "Unauthorized";
                     }
                     else if (Role != null){
-                        if (!HasRole(Role))
+                        if (!HasRole(authData, Role))
                         {
                             isValid = false;
                             error = "Insufficient Permissions";
                         }
                     }
                     else if (Permissions != null){
-                        if (!HasPermissions(Permissions))
+                        if (!HasPermissions(authData, Permissions))
                         {
                             isValid = false;
                             error = "Insufficient Permissions";
@@ -105,7 +102,7 @@ namespace WelreRix.Annotations
             }
         }
 
-        private bool HasRole(string _role)
+        private bool HasRole(AuthData authData, string _role)
         {
             return authData.Role == _role;
         }
@@ -113,7 +110,7 @@ namespace WelreRix.Annotations
         /// <summary>
         /// Having any one of the listed permissions is enough.
         /// </summary>
-        private bool HasPermissions(string[] permissions)
+        private bool HasPermissions(AuthData authData, string[] permissions)
         {
             foreach (var item in permissions)
             {

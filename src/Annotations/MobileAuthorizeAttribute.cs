@@ -17,8 +17,6 @@ namespace WelreRix.Annotations
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public class MobileAuthorizeAttribute : Attribute, IAuthorizationFilter
     {
-        private AuthData authData;
-
         public void OnAuthorization(AuthorizationFilterContext context)
         {
             try
@@ -26,7 +24,7 @@ namespace WelreRix.Annotations
                 bool isValid = true;
                 string error = "";
                 // Get Parameters
-                this.authData = context.HttpContext.Items["AuthData"] as AuthData;
+                var authData = context.HttpContext.Items["AuthData"] as AuthData;
                 // Same token parsing as the back-office filter: the last space-separated part of
                 // the header.
                 var token = context.HttpContext.Request.Headers["Authorization"].FirstOrDefault()?.Split(" ").Last();

@@ -34,7 +34,10 @@ namespace WelreRix.Tests
         {
             string admin = await Admin();
             Assert.Equal(200, (await _api.Post("/api/backend/branches/create", new { branch_code = "B77", branch_name = "Galle", address = "Galle", disabled = 0 }, admin)).Status);
+            Assert.Equal(200, (await _api.Post("/api/backend/branches/create", new { branch_code = "B77", branch_name = "Galle", address = "Galle", disabled = 0 }, admin)).Status);
+            Assert.NotEqual(200, (await _api.Post("/api/backend/roles/approval", new { actionTaken = "approve", changeRequestId = _app.PendingChange("BRANCH") }, admin)).Status);
             await Approve(admin, "BRANCH", "branches");
+            Assert.NotEqual(200, (await _api.Post("/api/backend/branches/approval", new { actionTaken = "approve", changeRequestId = _app.PendingChange("BRANCH") }, admin)).Status);
             var branch = (await _api.Post("/api/backend/branches/list", null, admin)).Data["records"].Single(b => (string)b["branch_code"] == "B77");
             long id = (long)branch["id"];
             Assert.Equal("B77", (string)(await _api.Post("/api/backend/branches/get-for-edit", new { Id = id }, admin)).Data["branch"]["branch_code"]);
@@ -49,6 +52,9 @@ namespace WelreRix.Tests
             string admin = await Admin();
             Assert.Equal(200, (await _api.Post("/api/backend/banks/create", new { bank_code = "7287", bank_name = "Seylan Bank", logo = Image, disabled = 0 }, admin)).Status);
             Assert.Equal(422, (await _api.Post("/api/backend/banks/create", new { bank_code = "7287", bank_name = "Again", logo = Image, disabled = 0 }, admin)).Status);
+            await Approve(admin, "BANK", "banks");
+            long bankId = (long)(await _api.Post("/api/backend/banks/list", null, admin)).Data["banks"].Single(b => (string)b["bank_code"] == "7287")["id"];
+            Assert.Equal(200, (await _api.Post("/api/backend/banks/edit", new { id = bankId, bank_code = "7287", bank_name = "Seylan", disabled = 0 }, admin)).Status);
             await Approve(admin, "BANK", "banks");
             var bank = (await _api.Post("/api/mobile/reference/banks")).Data["banks"].Single(b => (string)b["bank_code"] == "7287");
             string webRoot = _app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.IWebHostEnvironment>().WebRootPath;
@@ -66,7 +72,7 @@ namespace WelreRix.Tests
             await Approve(admin, "IPG_CURRENCY", "ipg-currencies");
             Assert.Contains((await _api.Post("/api/backend/ipg-currencies/list", new { provider_bank_code = "7481" }, admin)).Data["currencies"], c => (string)c["currency_code"] == "USD");
             using (var scope = _app.Services.CreateScope())
-                Assert.Equal(1.01, _app.Get<WelreRix.Persistance.ApplicationDBContext>(scope).IPGCurrencies.Single(c => c.currency_code == "LKR").transaction_rate);
+                Assert.Equal((1.01, 0), _app.Get<WelreRix.Persistance.ApplicationDBContext>(scope).IPGCurrencies.Where(c => c.currency_code == "LKR").Select(c => ValueTuple.Create(c.transaction_rate, c.deleted)).Single());
             var providers = await _api.Post("/api/mobile/ipg-providers/all", new { CurrencyCode = "USD", Amount = 100 });
             Assert.Equal("7481", (string)providers.Data["providerList"].Single()["provider_bank_code"]);
             Assert.Contains("USD", (await _api.Post("/api/mobile/ipg-providers/currencies")).Data.ToString());
@@ -107,6 +113,9 @@ namespace WelreRix.Tests
             Assert.Equal(200, (await _api.Post("/api/backend/news/save", news, admin)).Status);
             await Approve(admin, "NEWS", "news");
             Assert.Contains((await _api.Post("/api/mobile/news/list", new { range = 1, date = DateTime.Today })).Data["data"], n => (string)n["title"] == "New branch");
+            long id = (long)(await _api.Post("/api/backend/news/list", null, admin)).Data["news"].Single(n => (string)n["title"] == "New branch")["id"];
+            Assert.NotEqual(200, (await _api.Post("/api/backend/news/edit", new { id, news.title, news.content, image = "not an image", news.valid_from, news.valid_to, news.disabled }, admin)).Status);
+            Assert.Equal(200, (await _api.Post("/api/backend/news/edit", new { id, news.title, news.content, news.image, news.valid_from, news.valid_to, news.disabled }, admin)).Status);
         }
 
         [Fact]

@@ -119,7 +119,7 @@ namespace WelreRix.Services.Backend
         }
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            ChangeRequest changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            ChangeRequest changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
             if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)
             {
                 return BaseResponse.GenerateResponse(

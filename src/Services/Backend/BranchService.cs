@@ -40,7 +40,7 @@ class BranchService : IBranchService
 
     public async Task<BaseResponse> Approval(ApprovalRequest request)
     {
-        var changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+        var changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
         // Four-eyes rule: a non-super-admin may not approve or reject a request they filed
         // themselves. A super admin bypasses this check.
@@ -67,6 +67,10 @@ class BranchService : IBranchService
                     {
                         // The branch row is created only here, on approval. Create itself only
                         // stored the JSON, so an unapproved branch never appears in Branches.
+                        if (_dbContext.Branches.Any(x => x.branch_code == branch.branch_code))
+                        {
+                            return BaseResponse.GenerateResponse(new { message = @"Branch code already exists" }, ResponseCode.Failed1, System.Net.HttpStatusCode.UnprocessableEntity);
+                        }
                         _dbContext.Branches.Add(branch);
 
                         var changeReq = _dbContext.ChangeRequests.Find(changeRequest.id);
@@ -157,8 +161,8 @@ class BranchService : IBranchService
             branch.disabled = request.disabled;
 
             // This duplicate check only looks at saved branches. Pending CREATE requests are not
-            // searched, so two requests with the same code can both be filed, and the second is
-            // not re-checked when approved.
+            // searched, so two requests with the same code can both be filed; approval checks the
+            // code again.
             if (_dbContext.Branches.Any(x => x.branch_code == request.branch_code))
             {
                 BaseResponse response = BaseResponse.GenerateResponse(new { message = @"Branch code already exists" }, ResponseCode.Failed1, System.Net.HttpStatusCode.UnprocessableEntity);

@@ -136,7 +136,7 @@ namespace WelreRix.Services.Backend
             var role = _dbContext.Roles.Find(request.Id);
             if (role == null)
             {
-                return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Role not found"), ResponseCode.ROLE_EXISTS, HttpStatusCode.UnprocessableEntity);
+                return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Role not found"), ResponseCode.ROLE_NOT_FOUND, HttpStatusCode.UnprocessableEntity);
             }
             await _ActivityLog.Info(ActivityTypes.VIEW, $"get role for edit request: role - {role.role_name}", request.Auth.Username);
             return await BaseResponse.GenerateResponseAsync(new SuccessDataBody<Role>(role), ResponseCode.SUCCESS);
@@ -160,12 +160,12 @@ namespace WelreRix.Services.Backend
                 if (_dbContext.ChangeRequests.Any(x => x.type == _Module && x.auth_action == AuthActions.PENDING && x.pending_action == PendingActions.UPDATE && x.original_id == request.id))
                 {
                     _log.Warning("EditRole", $"Pending change request for Role '{originalRecord.role_name}' exists", false);
-                    return BaseResponse.GenerateResponse(new ErrorDataBody<string>($"Pending change request for Role '{originalRecord.role_name}' exists"), ResponseCode.ROLE_EXISTS, HttpStatusCode.BadRequest);
+                    return BaseResponse.GenerateResponse(new ErrorDataBody<string>($"Pending change request for Role '{originalRecord.role_name}' exists"), ResponseCode.ROLE_PENDING_REQUEST_EXISTS, HttpStatusCode.BadRequest);
                 }
                 if (_dbContext.Roles.Any(x => x.id != request.id && x.role_name == request.role_name))
                 {
                     _log.Warning("EditRole", "Role name already exists", false);
-                    return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Role name already exists"), ResponseCode.ROLE_PENDING_REQUEST_EXISTS, HttpStatusCode.BadRequest);
+                    return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Role name already exists"), ResponseCode.ROLE_EXISTS, HttpStatusCode.BadRequest);
                 }
                 // Unlike the name check above, this also matches the role's own unchanged name if
                 // another pending request carries it.
@@ -174,10 +174,8 @@ namespace WelreRix.Services.Backend
                     _log.Warning("EditRole", "Already this rolename has a pending request", false);
                     return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Already this rolename has a pending request"), ResponseCode.INVALID_PENDING_ACTION_ERROR, HttpStatusCode.UnprocessableEntity);
                 }
-                // The lock is saved on its own before the change request, so if the second save
-                // fails the role stays locked with no pending request to clear it.
+                // The lock is saved with the change request, so either both are stored or neither.
                 _dbContext.Roles.Find(request.id).locked = 1;
-                await _dbContext.SaveChangesAsync();
                 // Carries the existing id so approval can find the row to update.
                 var t1 = new Role
                 {
@@ -218,7 +216,7 @@ namespace WelreRix.Services.Backend
         /// </summary>
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            var changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            var changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
             if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)
             {
                 return BaseResponse.GenerateResponse(new ErrorDataBody<string>("Same user detected"), ResponseCode.ROLE_EXISTS, HttpStatusCode.UnprocessableEntity);

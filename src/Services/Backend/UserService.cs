@@ -171,7 +171,7 @@ namespace WelreRix.Services.Backend
                 User userMatchingUsername = _dbContext.Users.FirstOrDefault(x => x.id != request.id && x.username == request.username);
                 if (userMatchingEmail != null)
                 {
-                    BaseResponse response = BaseResponse.GenerateResponse(new { msg = "Email already exists" }, ResponseCode.USER_USERNAME_EXISTS, HttpStatusCode.UnprocessableEntity);
+                    BaseResponse response = BaseResponse.GenerateResponse(new { msg = "Email already exists" }, ResponseCode.USER_EMAIL_EXISTS, HttpStatusCode.UnprocessableEntity);
                     _log.Warning("EditUser", "Email already exists");
                     return response;
                 }
@@ -235,7 +235,7 @@ namespace WelreRix.Services.Backend
 
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            ChangeRequest changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            ChangeRequest changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
             if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)
             {
@@ -379,7 +379,7 @@ namespace WelreRix.Services.Backend
 
                 if (user.password != currentUserPassword)
                 {
-                    BaseResponse response = BaseResponse.GenerateResponse(new { msg = "Old-password does not match" }, ResponseCode.USER_EMAIL_EXISTS, HttpStatusCode.UnprocessableEntity);
+                    BaseResponse response = BaseResponse.GenerateResponse(new { msg = "Old-password does not match" }, ResponseCode.USERNAME_PASSWORD_INCORRECT, HttpStatusCode.UnprocessableEntity);
                     _log.Warning("ChangePassword", "Change password Failed, Wrong old-password!");
                     await _ActivityLog.Error(ActivityTypes.UPDATE, $"user password change failed, Wrong old-password! : user - {user.username}", request.Auth.Username);
                     return response;

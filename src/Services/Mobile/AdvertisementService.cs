@@ -157,8 +157,11 @@ class AdvertisementService : IAdvertisementService
 
     public async Task<BaseResponse> Edit(AdvertisementEditRequest request)
     {
-        // A missing id is not checked here, so the Clone call on the next line throws.
         Advertisement? advertisement = _dbContext.Advertisements.Find(request.id) !;
+        if (advertisement == null)
+        {
+            return BaseResponse.GenerateResponse(new ErrorResponse("Advertisement not found"), ResponseCode.RoleDoesNotExist, HttpStatusCode.UnprocessableEntity);
+        }
         // The clone is taken before any field is overwritten, so it holds the values stored in the
         // database and becomes original_record.
         Advertisement originalAdvertisement = (Advertisement)advertisement.Clone();
@@ -259,7 +262,7 @@ class AdvertisementService : IAdvertisementService
     public async Task<BaseResponse> Approval(ApprovalRequest request)
     {
 
-        ChangeRequest? changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+        ChangeRequest? changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
         BaseResponse resp;
 
         // If the change request is null, this check is skipped and the method falls through to

@@ -154,7 +154,7 @@ namespace WelreRix.Services.Mobile
         {
             // Null means no change request has this id. That case is answered at the end with
             // "Change request not found".
-            ChangeRequest? changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            ChangeRequest? changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
             // Super admins may approve their own requests. Everyone else gets "Same user
             // detected".

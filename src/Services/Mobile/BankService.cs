@@ -102,8 +102,6 @@ namespace WelreRix.Services.Mobile
 				string logoFileLocation = "Images/Bank/Temp";
 				string logoFileName = request.bank_code + ".jpg";
 
-				bank.logo = SupportUtils.SaveBase64AsImage(request.logo, logoFileBase, logoFileLocation, logoFileName);
-
 				// Check for existing bank
 				if (_dbContext.Banks.Any(x => x.bank_code == request.bank_code))
 				{
@@ -120,6 +118,7 @@ namespace WelreRix.Services.Mobile
 					_log.Warning("CreateBank", "Already this bankcode has a pending request", false);
 					return await BaseResponse.GenerateResponseAsync(new { message = "Already this bankcode has a pending request" }, ResponseCode.WARNING_0002, System.Net.HttpStatusCode.UnprocessableEntity);
 				}
+				bank.logo = SupportUtils.SaveBase64AsImage(request.logo, logoFileBase, logoFileLocation, logoFileName);
 				ChangeRequest changeRequest = new ChangeRequest();
 				changeRequest.type = _Module;
 				changeRequest.pending_action = PendingActions.CREATE;
@@ -162,6 +161,10 @@ namespace WelreRix.Services.Mobile
 			try
 			{
 				Bank bank = _dbContext.Banks.Find(request.id);
+				if (bank == null)
+				{
+					return await BaseResponse.GenerateResponseAsync(new { message = "Bank not found" }, ResponseCode.WARNING_0001, System.Net.HttpStatusCode.UnprocessableEntity);
+				}
 				Bank originalRecord = (Bank) bank.Clone();
 
 				// Check for pending change requests of selected bank
@@ -178,13 +181,13 @@ namespace WelreRix.Services.Mobile
 				}
 
 				bank.locked = 1;
-				await _dbContext.SaveChangesAsync();
 
 				Bank new_bank = new Bank();
 				new_bank.id = request.id;
 				new_bank.bank_code = request.bank_code;
 				new_bank.bank_name = request.bank_name;
 				new_bank.disabled = request.disabled;
+				new_bank.logo = bank.logo;
 
 				// save base64 string logo as image to filesystem and return the file name back
 				string logoFileBase = _hostingEnvironment.WebRootPath;
@@ -230,7 +233,7 @@ namespace WelreRix.Services.Mobile
 		
 		public async Task<BaseResponse> Approval(ApprovalRequest request)
 		{
-			ChangeRequest changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+			ChangeRequest changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
 			// Another Admin attempts to authorize
 			if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)

@@ -144,7 +144,7 @@ namespace WelreRix.Services.Mobile
         /// </summary>
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            ChangeRequest changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            ChangeRequest changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
             if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)
             {
@@ -170,20 +170,14 @@ namespace WelreRix.Services.Mobile
 
                     foreach (IPGCurrencyData item in newCurrencyDetails.currencies)
                     {
-                        // First throws when a proposed currency has no stored row, so the null
-                        // check below never sees null. The exception stops the method before
-                        // SaveChangesAsync, and nothing of this approval is saved.
-                        IPGCurrency providerCurrency = _dbContext.IPGCurrencies.Where(x => x.provider_bank_code == item.provider_bank_code).Where(x => x.currency_code == item.currency_code).First();
+                        // A proposed currency with no stored row is skipped.
+                        IPGCurrency providerCurrency = _dbContext.IPGCurrencies.Where(x => x.provider_bank_code == item.provider_bank_code).Where(x => x.currency_code == item.currency_code).FirstOrDefault();
 
                         if (providerCurrency != null)
                         {
                             providerCurrency.transaction_rate = item.transaction_rate;
                             providerCurrency.settlement_rate = item.settlement_rate;
                             providerCurrency.disabled = item.disabled;
-                            // Every approval flips the deleted flag on each row it touches, from 1
-                            // to 0 or from any other value to 1, so approving two requests in a
-                            // row puts a row back where it started.
-                            providerCurrency.deleted = providerCurrency.deleted == 1 ? 0 : 1;
                         }
                     }
 

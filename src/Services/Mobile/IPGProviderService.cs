@@ -94,9 +94,9 @@ namespace WelreRix.Services.Mobile
         public async Task<BaseResponse> GetProviderCurrencies()
         {
             List<object> ls = new List<object>();
-            // Distinct runs on the string arrays, which compare by reference, so rows that hold
-            // the same code and limits can still come back separately. Rows from every provider
-            // are read here, whether enabled or disabled.
+            // Distinct is run by the database over the code and limits, so rows that hold the
+            // same code and limits come back once. Rows from every provider are read here,
+            // whether enabled or disabled.
             List<string[]> ipgCurrency = _dbContext.IPGCurrencies.Select(x => new string[] { x.currency_code, x.min_value.ToString(), x.max_value.ToString() }).Distinct().ToList();
             List<Currency> currencies = _dbContext.Currencies.ToList();
             foreach (string[] item in ipgCurrency)
@@ -192,7 +192,7 @@ namespace WelreRix.Services.Mobile
 
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            ChangeRequest changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            ChangeRequest changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
             if (changeRequest != null && !request.Auth.IsSuperAdmin() && changeRequest.requested_by == request.Auth.Username)
             {

@@ -150,11 +150,10 @@ namespace WelreRix.Services.Mobile
             HttpStatusCode.UnprocessableEntity);
         }
 
-        // The lock is committed before the change request is written, so a second edit of the same
-        // item is refused while this one waits. Only approving or rejecting an UPDATE sets locked
-        // back to 0; if a later step here throws, the item stays locked.
+        // The lock is committed with the change request, so a second edit of the same item is
+        // refused while this one waits. Only approving or rejecting an UPDATE sets locked back to
+        // 0; if a step here throws, neither is stored.
         existing.locked = 1;
-        await _dbContext.SaveChangesAsync();
 
         // Only the fields set here reach the approver; locked, deleted and updated_at are left at
         // their defaults in new_record.
@@ -162,7 +161,8 @@ namespace WelreRix.Services.Mobile
         {
           id = request.id,
           title = request.title,
-          content = request.content
+          content = request.content,
+          image = existing.image
         };
 
         // --- Save image with the format Images/News/{timestamp}/1.jpg ---
@@ -174,8 +174,8 @@ namespace WelreRix.Services.Mobile
         if (!string.IsNullOrEmpty(request.image))
         {
           // Sending back the stored path unchanged keeps the current picture without writing a new
-          // file. Any other non-empty value is treated as Base64 image data. An empty image leaves
-          // news.image null, and approval then copies that null over the stored picture.
+          // file. Any other non-empty value is treated as Base64 image data. An empty image keeps
+          // the stored picture.
           if (request.image == existing.image)
           {
             news.image = existing.image;
@@ -221,7 +221,7 @@ namespace WelreRix.Services.Mobile
 
     public async Task<BaseResponse> Approval(ApprovalRequest request)
     {
-      var changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+      var changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
       // Outside the super admin role, the person who raised a change cannot decide it. List
       // applies the same rule by hiding a user's own pending requests.

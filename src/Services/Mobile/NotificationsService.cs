@@ -225,7 +225,7 @@ namespace WelreRix.Services.Mobile
         /// </summary>
         public async Task<BaseResponse> Approval(ApprovalRequest request)
         {
-            var changeRequest = _dbContext.ChangeRequests.Find(request.changeRequestId);
+            var changeRequest = _dbContext.ChangeRequests.Where(cr => cr.id == request.changeRequestId && cr.type == _Module).FirstOrDefault();
 
             // A requester may not approve their own change request unless they are a super admin.
             // The check runs before the pending-state check, so a non-super-admin requester gets
