@@ -18,6 +18,8 @@ namespace WelreRix.Data
         public T value { get; set; }
         public bool approved { get; set; }
 
+        public KycField<T> Clone() => (KycField<T>)MemberwiseClone();
+
         /// <summary>
         /// Copies the submitted value unless this field is already approved, so approved values
         /// stay fixed; a null submission clears the value even when approved.

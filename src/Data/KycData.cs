@@ -111,34 +111,33 @@ namespace WelreRix.Data
         }
 
         /// <summary>
-        /// The copy shares the field objects with this record, so changing a value on the copy also
-        /// changes the original.
+        /// The copy has its own field objects, so changing a value on the copy leaves the original
+        /// as it is.
         /// </summary>
         public KycData Copy(string rootPath = null, bool copyImages = false)
         {
             KycData copyData = new KycData();
-            copyData.first_name = first_name;
-            copyData.last_name = last_name;
-            copyData.dial_code = dial_code;
-            copyData.phone_no = phone_no;
-            copyData.uid_type = uid_type;
-            copyData.uid = uid;
-            copyData.nic = nic;
-            copyData.email = email;
-            copyData.address_line1 = address_line1;
-            copyData.address_line2 = address_line2;
-            copyData.city = city;
-            copyData.country = country;
-            copyData.user_image = user_image;
-            copyData.image1 = image1;
-            copyData.image2 = image2;
-            copyData.image3 = image3;
+            copyData.first_name = first_name?.Clone();
+            copyData.last_name = last_name?.Clone();
+            copyData.dial_code = dial_code?.Clone();
+            copyData.phone_no = phone_no?.Clone();
+            copyData.uid_type = uid_type?.Clone();
+            copyData.uid = uid?.Clone();
+            copyData.nic = nic?.Clone();
+            copyData.email = email?.Clone();
+            copyData.address_line1 = address_line1?.Clone();
+            copyData.address_line2 = address_line2?.Clone();
+            copyData.city = city?.Clone();
+            copyData.country = country?.Clone();
+            copyData.user_image = user_image?.Clone();
+            copyData.image1 = image1?.Clone();
+            copyData.image2 = image2?.Clone();
+            copyData.image3 = image3?.Clone();
             // Timestamp folder keeps each copy's images apart from earlier ones.
             long time = SupportUtils.GetCurrentTimestamp();
             var savePath = "Images/Kyc/" + time + "/";
-            // Image paths are rewritten on the shared field objects, so this record's image values
-            // change too. user_image and image1 are copied unconditionally, image2 and image3 only
-            // when set.
+            // Image paths are rewritten on the copy's fields only. user_image and image1 are copied
+            // unconditionally, image2 and image3 only when set.
             if (copyImages)
             {
                 copyData.user_image.value = SupportUtils.CopyFile(rootPath, copyData.user_image.value, savePath + "user_image.jpg");
@@ -367,8 +366,8 @@ namespace WelreRix.Data
 
         /// <summary>
         /// Builds the record to store from a new submission: starts from originalData, then
-        /// overwrites unapproved fields with this instance's values. Because Copy shares field
-        /// objects, originalData changes as well.
+        /// overwrites unapproved fields with this instance's values. originalData is left as it
+        /// is.
         /// </summary>
         public KycData SaveFromData(KycData originalData, string rootPath)
         {

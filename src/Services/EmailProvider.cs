@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using ApplicationCore.Common.Utils;
 
 namespace WelreRix.Services;
@@ -27,15 +28,14 @@ static class EmailProvider
     {
         string response = SupportUtils.LoadStringFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Assets/Emails/DFRequestSubmitEmail.html"));
 
-        // Values go into the HTML as given, with no encoding, so any markup in a field becomes
-        // part of the mail body.
-        response = response.Replace("--USERNAME--", content.username);
-        response = response.Replace("--NAME--", content.customer_name);
-        response = response.Replace("--NIC--", content.customer_nic);
-        response = response.Replace("--CURRENT_PASSPORT--", content.current_passport);
-        response = response.Replace("--PREVIOUS_PASSPORT--", content.previous_passport);
+        // Values are HTML-encoded, so markup in a field shows as text in the mail body.
+        response = response.Replace("--USERNAME--", WebUtility.HtmlEncode(content.username));
+        response = response.Replace("--NAME--", WebUtility.HtmlEncode(content.customer_name));
+        response = response.Replace("--NIC--", WebUtility.HtmlEncode(content.customer_nic));
+        response = response.Replace("--CURRENT_PASSPORT--", WebUtility.HtmlEncode(content.current_passport));
+        response = response.Replace("--PREVIOUS_PASSPORT--", WebUtility.HtmlEncode(content.previous_passport));
         // A placeholder with no matching Replace call stays in the output as literal text.
-        response = response.Replace("--REFERENCE--", content.reference);
+        response = response.Replace("--REFERENCE--", WebUtility.HtmlEncode(content.reference));
 
         return response;
     }
@@ -44,10 +44,10 @@ static class EmailProvider
     {
         string response = SupportUtils.LoadStringFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Assets/Emails/RefundRequestEmail.html"));
 
-        response = response.Replace("--NAME--", content.name);
-        response = response.Replace("--UID--", content.uid);
-        response = response.Replace("--REFERENCE--", content.reference);
-        response = response.Replace("--TRANID--", content.tranid);
+        response = response.Replace("--NAME--", WebUtility.HtmlEncode(content.name));
+        response = response.Replace("--UID--", WebUtility.HtmlEncode(content.uid));
+        response = response.Replace("--REFERENCE--", WebUtility.HtmlEncode(content.reference));
+        response = response.Replace("--TRANID--", WebUtility.HtmlEncode(content.tranid));
 
         return response;
     }
@@ -58,12 +58,12 @@ static class EmailProvider
 
         // The name placeholder is replaced before the others, so if a name itself contains text
         // such as --REASON--, a later Replace fills that in too.
-        response = response.Replace("--NAME--", content.name);
-        response = response.Replace("--UID--", content.uid);
-        response = response.Replace("--REFERENCE--", content.reference);
-        response = response.Replace("--TRANID--", content.tranid);
-        response = response.Replace("--REASON--", content.reason);
-        response = response.Replace("--CEFTTRANID--", content.ceft_tranid);
+        response = response.Replace("--NAME--", WebUtility.HtmlEncode(content.name));
+        response = response.Replace("--UID--", WebUtility.HtmlEncode(content.uid));
+        response = response.Replace("--REFERENCE--", WebUtility.HtmlEncode(content.reference));
+        response = response.Replace("--TRANID--", WebUtility.HtmlEncode(content.tranid));
+        response = response.Replace("--REASON--", WebUtility.HtmlEncode(content.reason));
+        response = response.Replace("--CEFTTRANID--", WebUtility.HtmlEncode(content.ceft_tranid));
 
         return response;
     }
@@ -109,8 +109,8 @@ static class EmailProvider
 
         string response = SupportUtils.LoadStringFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Assets/Emails/KycApproveEmail.html"));
 
-        response = response.Replace("--USERNAME--", content.username);
-        response = response.Replace("--CUSTOMERNAME--", content.customer_name);
+        response = response.Replace("--USERNAME--", WebUtility.HtmlEncode(content.username));
+        response = response.Replace("--CUSTOMERNAME--", WebUtility.HtmlEncode(content.customer_name));
 
         return response;
 
@@ -135,7 +135,7 @@ static class EmailProvider
 
         string response = SupportUtils.LoadStringFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Assets/Emails/KycRejectEmail.html"));
 
-        response = response.Replace("--CUSTOMERNAME--", content.customer_name);
+        response = response.Replace("--CUSTOMERNAME--", WebUtility.HtmlEncode(content.customer_name));
 
         return response;
 

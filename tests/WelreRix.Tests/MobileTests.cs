@@ -66,6 +66,7 @@ namespace WelreRix.Tests
             Assert.Equal(1, (int)questions.Data["security_questions"][0]["id"]);
             Assert.Equal(422, (await user.Api.Post("/api/mobile/users/pin-change1", new { email = user.Email, new_password = "3333", security_questions = new[] { new { question_id = 1, answer = "Tom" } } })).Status);
             Assert.Equal(200, (await user.Api.Post("/api/mobile/users/pin-change1", new { email = user.Email, new_password = "3333", security_questions = new[] { new { question_id = 1, answer = "rex" } } })).Status);
+            Assert.Equal(422, (await user.Api.Post("/api/mobile/users/pin-change1", new { email = "nobody@mail.local", new_password = "3333", security_questions = new[] { new { question_id = 1, answer = "rex" } } })).Status);
 
             var sent = await user.Api.Post("/api/mobile/general/send-otp2", new { type = "FORGOT", uid = user.Nic, _token = await user.OtpToken() });
             string timestamp = (string)sent.Data["timestamp"];
@@ -107,6 +108,7 @@ namespace WelreRix.Tests
             var check = await user.Api.Post("/api/mobile/general/check-device", new { uid = user.Nic, device_uuid = "one-more" });
             Assert.Equal(0x920A, check.Code);
             Assert.Equal(0x9000, (await user.Api.Post("/api/mobile/general/check-device", new { uid = user.Nic, device_uuid = user.Device })).Code);
+            Assert.Equal(422, (await user.Api.Post("/api/mobile/general/save-device", new { uid = "000000000V", device_name = "Phone", device_alias = "d", device_uuid = "d", last_location = "Dubai", last_login_at = DateTime.Now })).Status);
         }
 
         [Fact]

@@ -35,6 +35,12 @@ namespace WelreRix.Models.Mobile
         [Column(TypeName = "varchar(128)")]
         public string? device_uuid { get; set; }
 
+        /// <summary>
+        /// The account the code was sent to, when it was sent to a registered user.
+        /// </summary>
+        [Column(TypeName = "varchar(128)")]
+        public string? email { get; set; }
+
         public int disabled { get; set; }
 
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]

@@ -171,7 +171,8 @@ namespace WelreRix.Services.Mobile
                     otp = otp,
                     timestamp = timestamp,
                     valid_duration = validDurationMiliSecs,
-                    device_uuid = decryptedTokenData?[0]
+                    device_uuid = decryptedTokenData?[0],
+                    email = user.email
                 };
 
 
@@ -274,6 +275,10 @@ namespace WelreRix.Services.Mobile
                 var nics = ApplicationCore.Common.Utils.SupportUtils.ConvertNIC(request.uid);
 
                 var user = _dbContext.MobileUsers.Where(x => x.uid == request.uid || x.nic == nics[0] || x.nic == nics[1]).FirstOrDefault();
+                if (user == null)
+                {
+                    return BaseResponse.GenerateResponse(new MessageCodeResponse("A user with given uid not found", Constants.RESPONSE_CODE_FAILURE), Constants.RESPONSE_CODE_FAILURE, System.Net.HttpStatusCode.UnprocessableEntity);
+                }
 
                 var devices = _dbContext.MobileDevices.Where(x => x.uid == user.uid).OrderBy(x => x.last_login_at).ToList();
 
@@ -317,6 +322,10 @@ namespace WelreRix.Services.Mobile
                     {
                         existingDevice.device_token = request.device_token;
                     }
+                    existingDevice.device_name = request.device_name;
+                    existingDevice.device_alias = request.device_alias;
+                    existingDevice.last_location = request.last_location;
+                    existingDevice.last_login_at = request.last_login_at;
 
                     _dbContext.MobileDevices.Update(existingDevice);
                     await _dbContext.SaveChangesAsync();
@@ -337,6 +346,10 @@ namespace WelreRix.Services.Mobile
                 var nics = ApplicationCore.Common.Utils.SupportUtils.ConvertNIC(request.uid);
 
                 var user = _dbContext.MobileUsers.Where(x => x.uid == request.uid || x.nic == nics[0] || x.nic == nics[1]).FirstOrDefault();
+                if (user == null)
+                {
+                    return BaseResponse.GenerateResponse(new MessageCodeResponse("A user with given uid not found", Constants.RESPONSE_CODE_FAILURE), Constants.RESPONSE_CODE_FAILURE, System.Net.HttpStatusCode.UnprocessableEntity);
+                }
 
                 var mobileDevice = _dbContext.MobileDevices.Where(x => x.uid == user.uid).Where(x => x.device_uuid == request.device_uuid).FirstOrDefault();
 
@@ -377,6 +390,10 @@ namespace WelreRix.Services.Mobile
                 var nics = ApplicationCore.Common.Utils.SupportUtils.ConvertNIC(request.uid);
 
                 var user = _dbContext.MobileUsers.Where(x => x.uid == request.uid || x.nic == nics[0] || x.nic == nics[1]).FirstOrDefault();
+                if (user == null)
+                {
+                    return BaseResponse.GenerateResponse(new MessageCodeResponse("A user with given uid not found", Constants.RESPONSE_CODE_FAILURE), Constants.RESPONSE_CODE_FAILURE, System.Net.HttpStatusCode.UnprocessableEntity);
+                }
 
                 var devices = _dbContext.MobileDevices.Where(x => x.uid == user.uid).ToList();
 

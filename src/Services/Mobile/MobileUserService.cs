@@ -138,15 +138,6 @@ namespace WelreRix.Services.Mobile
 					security_questions = request.security_questions,
 				};
 
-				var path = _hostEnvironment.WebRootPath;
-				var addPath = "Images/Mobile/" + request.uid + "/";
-
-				mobileUser.image1 = SupportUtils.SaveBase64AsImage(request.image1, path, addPath, "image1.jpg");
-				mobileUser.image2 = request.image2 != null ? SupportUtils.SaveBase64AsImage(request.image2, path, addPath, "image2.jpg") : null;
-				mobileUser.image3 = request.image3 != null ? SupportUtils.SaveBase64AsImage(request.image3, path, addPath, "image3.jpg") : null;
-				mobileUser.user_image = SupportUtils.SaveBase64AsImage(request.user_image, path, addPath, "user_image.jpg");
-				mobileUser.remaining_tran_count = 1;
-
 				// Validate unique fields
 
 				var reqUnique = new MobileCheckUniqueFieldsRequest
@@ -166,6 +157,15 @@ namespace WelreRix.Services.Mobile
 				{
 					return BaseResponse.GenerateResponse(resUnique.Data, ResponseCode.AlreadyExists, HttpStatusCode.UnprocessableEntity);
 				}
+
+				var path = _hostEnvironment.WebRootPath;
+				var addPath = "Images/Mobile/" + request.uid + "/";
+
+				mobileUser.image1 = SupportUtils.SaveBase64AsImage(request.image1, path, addPath, "image1.jpg");
+				mobileUser.image2 = request.image2 != null ? SupportUtils.SaveBase64AsImage(request.image2, path, addPath, "image2.jpg") : null;
+				mobileUser.image3 = request.image3 != null ? SupportUtils.SaveBase64AsImage(request.image3, path, addPath, "image3.jpg") : null;
+				mobileUser.user_image = SupportUtils.SaveBase64AsImage(request.user_image, path, addPath, "user_image.jpg");
+				mobileUser.remaining_tran_count = 1;
 
 				_dbContext.MobileUsers.Add(mobileUser);
 				await _dbContext.SaveChangesAsync();
@@ -243,12 +243,12 @@ namespace WelreRix.Services.Mobile
 
 		public async Task<BaseResponse> PINChange1(MobilePINChangeRequest1 request) //Case where user has forget old PIN
 		{
-			bool matched = request.security_questions.Count > 0;
-			var user = _dbContext.MobileUsers.Where(x => x.email == request.email).First();
+			var user = _dbContext.MobileUsers.Where(x => x.email == request.email).FirstOrDefault();
+			bool matched = user != null && request.security_questions.Count > 0 && user.security_questions?.All(q => request.security_questions.Any(a => a.question_id == q.question_id)) == true;
 
 			foreach (var item in request.security_questions)
 			{
-				if (user.security_questions.Where(x => x.question_id == item.question_id).First().answer.ToLower() != item.answer.ToLower())
+				if (user?.security_questions?.Where(x => x.question_id == item.question_id).FirstOrDefault()?.answer.ToLower() != item.answer.ToLower())
 				{
 					matched = false;
 				}
@@ -287,6 +287,10 @@ namespace WelreRix.Services.Mobile
 
 		public async Task<BaseResponse> PINChange3(MobilePINChangeRequest3 request) // Case where user note know old PIN and had to verify with OTP
 		{
+			if (!_dbContext.OtpRequests.Any(x => x.timestamp == request.timestamp && x.email == request.email))
+			{
+				return BaseResponse.GenerateResponse(new { message = "Invalid OTP", code = (int)ResponseCode.NotFound }, ResponseCode.NotFound, HttpStatusCode.UnprocessableEntity);
+			}
 			var verificationRequest = new MobileOtpVerificationRequest();
 			verificationRequest.timestamp = request.timestamp;
 			verificationRequest.otp = request.otp;

@@ -484,7 +484,7 @@ namespace WelreRix.Services.Mobile
                 return BaseResponse.GenerateResponse(new
                 {
                     Message = $"Notification not found for the specified ID."
-                }, ResponseCode.PENDING_APPROVAL_CHANGE_REQUEST_EXISTS, HttpStatusCode.UnprocessableEntity);
+                }, ResponseCode.NotFound, HttpStatusCode.UnprocessableEntity);
             }
 
         }

@@ -59,7 +59,9 @@ namespace ApplicationCore.Common.Utils
         {
             var data = base64.Contains(',') ? base64[(base64.IndexOf(',') + 1)..] : base64;
             var relative = Path.Combine(folder.Trim('/'), fileName).Replace('\\', '/');
-            var fullPath = Path.Combine(rootPath, relative);
+            var fullPath = Path.GetFullPath(Path.Combine(rootPath, relative));
+            if (!fullPath.StartsWith(Path.GetFullPath(rootPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                throw new ArgumentException("Image path leaves the web root");
             Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
             File.WriteAllBytes(fullPath, Convert.FromBase64String(data));
             return "/" + relative;
