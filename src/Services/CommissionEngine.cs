@@ -105,8 +105,8 @@ namespace WelreRix.Services
                 var ipgCommission2 = initialData.amount * (ipgRate / 100);
                 var chargeAmount1 = initialData.amount - (ipgCommission2 + currency.bank_charge);
 
-                // Here the refund commission is added on, not deducted as in the LKR branch.
-                var multiplier = (1 + (refundCommission / 100));
+                // The refund commission is deducted, as in the LKR branch.
+                var multiplier = (1 - (refundCommission / 100));
                 var result = (chargeAmount1 * multiplier) * rate;
 
                 return new BillerFinalCommisionDeductionData()

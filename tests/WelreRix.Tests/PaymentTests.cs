@@ -126,16 +126,23 @@ namespace WelreRix.Tests
             Assert.False((bool)(await user.Post("/api/mobile/billers/validate-account", new { biller_code = "ELEC01", account_number = "12" })).Data["validate"]);
             var approximates = await user.Post("/api/mobile/billers/approximates", new { cardID = card, amount = 5000, currencyCode = "LKR", billerCode = "ELEC01", cardBrand = "VISA", providerBankCode = "7481" });
             Assert.True(approximates.Status == 200, approximates.Data.ToString());
+            var usd = await user.Post("/api/mobile/billers/approximates", new { cardID = card, amount = 100, currencyCode = "USD", billerCode = "ELEC01", cardBrand = "VISA", providerBankCode = "7481" });
+            // (100 - 3% card rate - 0.50 bank charge) less the 0.75% refund commission, at the USD settlement rate 361.23
+            Assert.Equal(34597.25, (double)usd.Data["beneficiary_recieved_amount_lkr"], 2);
 
             object Bill(string account) => new { BillerCode = "ELEC01", BillerName = "City Electricity", AccountNumber = account, Nickname = "Home", CurrencyCode = "LKR", Amount = 5000, CardID = card, CardBrand = "VISA", ProviderBankCode = "7481", Cvv = "123" };
             var paid = await user.Post("/api/mobile/billers/pay", Bill("1234567890"));
             Assert.True(paid.Status == 200, paid.Data.ToString());
+            Assert.Equal(400, (await user.Post("/api/mobile/billers/pay", Bill("1234567890"))).Status);
+            Db(db => db.Kycs.Single(k => k.user_table_id == user.Id).status = KycStatus.APPROVED);
             Assert.NotEqual(200, (await user.Post("/api/mobile/billers/pay", Bill("12"))).Status);
             Assert.Equal("SUCCESS", Db(db => db.BillTransactions.Single(t => t.account_number == "12").ipg_void_status));
             Assert.Contains("spent", (await user.Post("/api/mobile/billers/wallet-balance")).Data.ToString());
 
-            var callback = await ThreeDS(user, "billers", await user.Post("/api/mobile/billers/pay-3ds", Bill("1234567891")));
+            var session = await user.Post("/api/mobile/billers/pay-3ds", Bill("1234567891"));
+            var callback = await ThreeDS(user, "billers", session);
             Assert.True(callback.Status == 200, callback.Data.ToString());
+            Assert.NotEqual(200, (await ThreeDS(user, "billers", session)).Status);
             long id = Db(db => db.BillTransactions.Single(t => t.account_number == "1234567891").id);
             Assert.Contains("SUCCESS", (await user.Post("/api/mobile/billers/final-status", new { TransactionId = id })).Data.ToString());
 

@@ -12,7 +12,7 @@ public class InstantCeftBalance : ICloneable
 {
     [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
     public long id { get; set; }
-    public double current_balance { get; set; }
+    public decimal current_balance { get; set; }
     [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
     public DateTime created_at { get; set; }
     [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
@@ -25,7 +25,7 @@ public class InstantCeftBalance : ICloneable
     /// </summary>
     public bool IsPayable(double amount)
     {
-        return (this.current_balance >= amount);
+        return (this.current_balance >= (decimal)amount);
     }
 
     /// <summary>
@@ -38,7 +38,7 @@ public class InstantCeftBalance : ICloneable
         {
             return false;
         }
-        this.current_balance -= amount;
+        this.current_balance -= (decimal)amount;
         return true;
     }
 
@@ -47,7 +47,7 @@ public class InstantCeftBalance : ICloneable
     /// </summary>
     public bool Refund(double amount)
     {
-        this.current_balance += amount;
+        this.current_balance += (decimal)amount;
         return true;
     }
 }

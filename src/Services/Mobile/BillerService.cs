@@ -200,6 +200,7 @@ namespace WelreRix.Services.Mobile
                         billTransaction.card_payment_description = successData.transaction.description;
                         billTransaction.card_payment_time = System.DateTime.Now;
                         billTransaction.ipg_transaction_id = successData.transaction.id.ToString();
+                        _user.remaining_tran_count = 0;
 
                         await _dbContext.SaveChangesAsync();
 
@@ -327,8 +328,9 @@ namespace WelreRix.Services.Mobile
                     response = BaseResponse.GenerateResponse(new { error = "Card deduction failed!", code = (int)ResponseCode.ERROR_BILL_DEDUCTION_FROM_CARD_FAILED }, ResponseCode.ERROR_BILL_DEDUCTION_FROM_CARD_FAILED, HttpStatusCode.UnprocessableEntity);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                _log.Error("Exception", ex, false);
                 response = BaseResponse.GenerateResponse(new { error = "Bill payment failed", code = (int)ResponseCode.ERROR_BILL_PAYMENT_FAILED }, ResponseCode.ERROR_BILL_PAYMENT_FAILED, HttpStatusCode.InternalServerError);
             }
 
@@ -445,6 +447,10 @@ namespace WelreRix.Services.Mobile
             }
 
             BillTransaction billTransaction = _dbContext.BillTransactions.Find(id);
+            if (billTransaction.card_payment_status != TransactionStatus.PENDING)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction already processed" }, ResponseCode.AlreadyActedOn, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             MobileUser _user = _dbContext.MobileUsers.Find(billTransaction.user_table_id);
 
             Kyc _kyc = _dbContext.Kycs.Where(x => x.user_table_id== billTransaction.user_table_id).FirstOrDefault();
@@ -593,7 +599,11 @@ namespace WelreRix.Services.Mobile
         }
         public async Task<BaseResponse> GetFinalTransactionStatus(GetFinalTransactionStatusRequest request)
         {
-            BillTransaction billTransaction = _dbContext.BillTransactions.Find(request.TransactionId);
+            BillTransaction billTransaction = _dbContext.BillTransactions.Where(x => x.id == request.TransactionId && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (billTransaction == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction not found" }, ResponseCode.NotFound, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             return await BaseResponse.GenerateResponseAsync(
                 new
                 {
@@ -726,7 +736,11 @@ namespace WelreRix.Services.Mobile
                     code = (int)ResponseCode.ERROR_BILL_ACCOUNT_USED
                 }, ResponseCode.ERROR_BILL_ACCOUNT_USED, HttpStatusCode.UnprocessableEntity);
             }
-            SavedBiller savedBiller = _dbContext.SavedBillers.Find(request.Id);
+            SavedBiller savedBiller = _dbContext.SavedBillers.Where(x => x.id == request.Id && x.user_type == request.Auth.UserType && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (savedBiller == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Biller not found" }, ResponseCode.NotFound, HttpStatusCode.UnprocessableEntity);
+            }
             savedBiller.account_number = request.account_number;
             savedBiller.nickname = request.nickname;
 
@@ -754,7 +768,11 @@ namespace WelreRix.Services.Mobile
         }
         public async Task<BaseResponse> DeleteBiller(BillerDeleteRequest request)
         {
-            SavedBiller savedBiller = _dbContext.SavedBillers.Find(request.Id);
+            SavedBiller savedBiller = _dbContext.SavedBillers.Where(x => x.id == request.Id && x.user_type == request.Auth.UserType && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (savedBiller == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Biller not found" }, ResponseCode.NotFound, HttpStatusCode.UnprocessableEntity);
+            }
             _dbContext.SavedBillers.Remove(savedBiller);
             await _dbContext.SaveChangesAsync();
             return BaseResponse.GenerateResponse(new

@@ -171,7 +171,7 @@ namespace WelreRix.Services.Mobile
                             charge_currency = commissionData.currency_code,
                             amount = request.Amount,
                             beneficiary_received_amount_lkr = commissionData.beneficiary_received_amount_lkr,
-                            bank_name = receiverBank.bank_name,
+                            bank_name = receiverBank?.bank_name,
                             card_brand = request.CardBrand,
                             initiated_time = ceftTransaction.initiated_time,
                             status = ceftTransaction.ceft_payment_status,
@@ -453,6 +453,10 @@ namespace WelreRix.Services.Mobile
 
 
             CeftTransaction ceftTransaction = _dbContext.CeftTransactions.Find(id);
+            if (ceftTransaction.card_payment_status != TransactionStatus.PENDING)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction already processed" }, ResponseCode.AlreadyActedOn, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             MobileUser user = _dbContext.MobileUsers.Find(ceftTransaction.user_table_id);
             Bank receiverBank = _dbContext.Banks.Where(x => x.bank_code == ceftTransaction.bank_code).First();
             BaseResponse resp;
@@ -535,7 +539,11 @@ namespace WelreRix.Services.Mobile
 
         public async Task<BaseResponse> GetFinalTransactionStatus(GetFinalTransactionStatusRequest request)
         {
-            CeftTransaction ceftTransaction = _dbContext.CeftTransactions.Find(request.TransactionId);
+            CeftTransaction ceftTransaction = _dbContext.CeftTransactions.Where(x => x.id == request.TransactionId && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (ceftTransaction == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction not found" }, ResponseCode.NotFound, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
 
             Bank receiverBank = _dbContext.Banks.Where(x => x.bank_code == ceftTransaction.bank_code).First();
             BaseResponse resp;
@@ -569,7 +577,7 @@ namespace WelreRix.Services.Mobile
             {
 
                 var transaction = _dbContext.CeftTransactions.Find(request.TransactionID);
-                if (transaction.card_payment_status == TransactionStatus.SUCCESS && transaction.ceft_payment_status == TransactionStatus.FAILED)
+                if (transaction.user_table_id == request.Auth.Id && transaction.card_payment_status == TransactionStatus.SUCCESS && transaction.ceft_payment_status == TransactionStatus.FAILED)
                 {
                     transaction.refund_requested = true;
                     await _dbContext.SaveChangesAsync();
@@ -621,7 +629,7 @@ namespace WelreRix.Services.Mobile
                 CeftTransaction transaction = null;
 
                 transaction = _dbContext.CeftTransactions.Find(request.TransactionID);
-                if (transaction.card_payment_status == TransactionStatus.SUCCESS && transaction.ceft_payment_status == TransactionStatus.FAILED)
+                if (transaction.user_table_id == request.Auth.Id && transaction.card_payment_status == TransactionStatus.SUCCESS && transaction.ceft_payment_status == TransactionStatus.FAILED)
                 {
                     string des = transaction.ceft_payment_description != null ? transaction.ceft_payment_description.ToLower() : "";
                     if (des == "account details not found" || des == "invalid account number")

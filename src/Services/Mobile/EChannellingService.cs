@@ -556,6 +556,10 @@ namespace WelreRix.Services.Mobile
             }
 
             var transaction = _dbContext.EchannellingTransactions.Find(id);
+            if (transaction.card_payment_status != TransactionStatus.PENDING)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction already processed" }, ResponseCode.AlreadyActedOn, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             var un = _dbContext.MobileUsers.Find(transaction.user_table_id);
             var token = _echannellingAPIService.GetToken();
             BaseResponse resp;
@@ -662,7 +666,11 @@ namespace WelreRix.Services.Mobile
 
         public async Task<BaseResponse> GetFinalTransactionStatus(GetFinalTransactionStatusRequest request)
         {
-            var trx = _dbContext.EchannellingTransactions.Find(request.TransactionId);
+            var trx = _dbContext.EchannellingTransactions.Where(x => x.id == request.TransactionId && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (trx == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction not found" }, ResponseCode.NotFound, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             return await BaseResponse.GenerateResponseAsync(new
             {
                 card_brand = trx.card_brand,

@@ -533,6 +533,10 @@ namespace WelreRix.Services.Mobile
             }
 
             var thyagaTransaction = _dbContext.ThyagaTransactions.Find(id);
+            if (thyagaTransaction.card_payment_status != TransactionStatus.PENDING)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction already processed" }, ResponseCode.AlreadyActedOn, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
             var user = _dbContext.MobileUsers.Find(thyagaTransaction.user_table_id);
 
             if (paymentResp != null)
@@ -635,8 +639,8 @@ namespace WelreRix.Services.Mobile
                     resp = BaseResponse.GenerateResponse(new
                     {
                         message = "This card cannot be used to perform transactions",
-                        code = (int)ResponseCode.THYAGA_GENERAL_ERROR_STATE
-                    }, ResponseCode.THYAGA_GENERAL_ERROR_STATE, HttpStatusCode.UnprocessableEntity);
+                        code = (int)ResponseCode.IPG_CARD_BLOCKED
+                    }, ResponseCode.IPG_CARD_BLOCKED, HttpStatusCode.UnprocessableEntity);
                 }
                 else
                 {
@@ -648,8 +652,8 @@ namespace WelreRix.Services.Mobile
                     resp = BaseResponse.GenerateResponse(new
                     {
                         message = "Card deduction failed!",
-                        code = (int)ResponseCode.IPG_CARD_BLOCKED
-                    }, ResponseCode.IPG_CARD_BLOCKED, HttpStatusCode.UnprocessableEntity);
+                        code = (int)ResponseCode.IPG_UNKNOWN_ERROR
+                    }, ResponseCode.IPG_UNKNOWN_ERROR, HttpStatusCode.UnprocessableEntity);
                 }
             }
             else
@@ -683,7 +687,11 @@ namespace WelreRix.Services.Mobile
 
         public async Task<BaseResponse> GetFinalTransactionStatus(GetFinalTransactionStatusRequest request)
         {
-            var transaction = _dbContext.ThyagaTransactions.Find(request.TransactionId);
+            var transaction = _dbContext.ThyagaTransactions.Where(x => x.id == request.TransactionId && x.user_table_id == request.Auth.Id).FirstOrDefault();
+            if (transaction == null)
+            {
+                return BaseResponse.GenerateResponse(new { message = "Transaction not found" }, ResponseCode.NotFound, System.Net.HttpStatusCode.UnprocessableEntity);
+            }
 
             return await BaseResponse.GenerateResponseAsync(new
             {

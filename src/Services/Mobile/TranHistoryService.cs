@@ -39,11 +39,10 @@ namespace WelreRix.Services.Mobile
             }
             else
             {
-                // Both bounds are strict, so a row stamped exactly at midnight or in the final
-                // second after 23:59:59 falls outside the day.
+                // The day runs from midnight up to, but not including, the next midnight.
                 dbTran = _dbContext.CeftTransactions.Where(x => x.user_table_id == request.Auth.Id)
-                    .Where(x => x.initiated_time > request.date.Date)
-                    .Where(x => x.initiated_time < request.date.Date.AddHours(23).AddMinutes(59).AddSeconds(59)).ToList();
+                    .Where(x => x.initiated_time >= request.date.Date)
+                    .Where(x => x.initiated_time < request.date.Date.AddDays(1)).ToList();
             }
 
             // All banks are loaded once so the per-row lookup below runs in memory instead of one
@@ -72,7 +71,7 @@ namespace WelreRix.Services.Mobile
                 var status = item.ceft_payment_status != TransactionStatus.SUCCESS && item.ceft_try_count < 3 && !invalidAccount && item.card_payment_status == TransactionStatus.SUCCESS ? TransactionStatus.PENDING : item.ceft_payment_status;
                 // A card payment that never completed overrides every other state and shows as
                 // failed.
-                if (item.card_payment_status == TransactionStatus.PENDING)
+                if (item.card_payment_status != TransactionStatus.SUCCESS)
                 {
                     status = TransactionStatus.FAILED;
                 }
@@ -131,16 +130,16 @@ namespace WelreRix.Services.Mobile
             else
             {
                 dbBillTran = _dbContext.BillTransactions.Where(x => x.user_table_id == request.Auth.Id)
-                    .Where(x => x.initiated_time > request.date.Date)
-                    .Where(x => x.initiated_time < request.date.Date.AddHours(23).AddMinutes(59).AddSeconds(59)).ToList();
+                    .Where(x => x.initiated_time >= request.date.Date)
+                    .Where(x => x.initiated_time < request.date.Date.AddDays(1)).ToList();
 
                 dbThyagaTran = _dbContext.ThyagaTransactions.Where(x => x.user_table_id == request.Auth.Id)
-                    .Where(x => x.initiated_time > request.date.Date)
-                    .Where(x => x.initiated_time < request.date.Date.AddHours(23).AddMinutes(59).AddSeconds(59)).ToList();
+                    .Where(x => x.initiated_time >= request.date.Date)
+                    .Where(x => x.initiated_time < request.date.Date.AddDays(1)).ToList();
 
                 dbEcTran = _dbContext.EchannellingTransactions.Where(x => x.user_table_id == request.Auth.Id)
-                    .Where(x => x.initiated_time > request.date.Date)
-                    .Where(x => x.initiated_time < request.date.Date.AddHours(23).AddMinutes(59).AddSeconds(59)).ToList();
+                    .Where(x => x.initiated_time >= request.date.Date)
+                    .Where(x => x.initiated_time < request.date.Date.AddDays(1)).ToList();
             }
 
             // Bill, gift and doctor rows are merged into one list and sorted together at the end.

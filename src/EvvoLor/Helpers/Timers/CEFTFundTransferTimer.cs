@@ -41,6 +41,8 @@ namespace EvvoLor.Helpers.Timers
 
         private Timer _timer;
 
+        private CancellationTokenSource _firstDelay;
+
         public CEFTFundTransferTimer(CEFTConfiguration ceftConfig, EmailManagerService emailManager, Log log, ApplicationDbContextFactory dbContextFactory, CEFTAPIService ceftAPIService)
         {
             _ceftAPIService = ceftAPIService;
@@ -69,12 +71,14 @@ namespace EvvoLor.Helpers.Timers
                 firstInterval = scheduledTime.AddDays(1).Subtract(currentTime);
             }
 
-            // The timer is only created after the first delay, so a stop or dispose before 14:00
-            // finds it null and leaves the delayed start running.
+            // The timer is only created after the first delay; a stop or dispose before 14:00
+            // cancels that delay, and the next start waits again.
             if (_timer == null)
             {
+                _firstDelay = new CancellationTokenSource();
+                var firstDelay = _firstDelay.Token;
                 Task.Run(async () => {
-                    await Task.Delay(firstInterval);
+                    await Task.Delay(firstInterval, firstDelay);
                     //create the actual timer on the first interval
                     _timer = new Timer(new TimerCallback(ScheduledCEFTTimedTask), null, TimeSpan.Zero, interval);
                 });
@@ -86,12 +90,14 @@ namespace EvvoLor.Helpers.Timers
         public Task StopAsync(CancellationToken stoppingToken)
         {
             // Pauses the timer without disposing it, so it can be restarted with Change.
+            _firstDelay?.Cancel();
             _timer?.Change(Timeout.Infinite, 0);
             return Task.CompletedTask;
         }
 
         public void Dispose()
         {
+            _firstDelay?.Cancel();
             _timer?.Dispose();
         }
 
@@ -109,6 +115,7 @@ namespace EvvoLor.Helpers.Timers
             {
                 List<CeftTransaction> ceftTransactions = new List<CeftTransaction>();
 
+                (_dbContext as IDisposable)?.Dispose();
                 _dbContext = _dbContextFactory.CreateDbContext();
                 // Picks transfers created in the six days before today, excluding today, that were
                 // not voided or refunded, have been reported and have fewer than 5 tries.
@@ -148,6 +155,7 @@ namespace EvvoLor.Helpers.Timers
             try
             {
                 _log.Info("", "------------------------------------------------------");
+                (this._dbContext as IDisposable)?.Dispose();
                 this._dbContext = _dbContextFactory.CreateDbContext();
                 this._sequenceGenerator = new SequenceGenerator(this._dbContext);
                 _commissionEngine = new CommissionEngine(this._dbContext);
@@ -225,13 +233,11 @@ namespace EvvoLor.Helpers.Timers
                                 break;
                             case "5013":
                                 //if auto transfer payment status is pending
-                                new_trace = true;
-                                trace = SequenceGenerator.SequencePrefixes.CEFT + await _sequenceGenerator.Nextval(SequenceGenerator.Sequences.CEFT_SEQUENCE);
+                                //wait for next transaction
                                 break;
                             case "5014":
                                 //if transfer has been sent to processor and pending
-                                new_trace = true;
-                                trace = SequenceGenerator.SequencePrefixes.CEFT + await _sequenceGenerator.Nextval(SequenceGenerator.Sequences.CEFT_SEQUENCE);
+                                //wait for next transaction
                                 break;
                             default:
                                 break;
