@@ -111,6 +111,13 @@ namespace WelreRix.Tests
                     await Task.Delay(100);
             }
             Assert.Equal(new[] { "PENDING", "SUCCESS", "SUCCESS" }, Db(db => ids.Select(id => db.CeftTransactions.Find(id).ceft_payment_status).ToArray()));
+
+            // Started as InitializeTimers starts it, from a scope disposed at once: the wait for 14:00 goes on.
+            EvvoLor.Helpers.Timers.ICEFTFundTransferTimer started;
+            using (var scope = _app.Services.CreateScope())
+                await (started = _app.Get<EvvoLor.Helpers.Timers.ICEFTFundTransferTimer>(scope)).StartAsync(default);
+            var firstDelay = (System.Threading.CancellationTokenSource)started.GetType().GetField("_firstDelay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(started);
+            Assert.False(firstDelay.IsCancellationRequested);
         }
 
         [Fact]

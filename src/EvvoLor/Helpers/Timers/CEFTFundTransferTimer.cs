@@ -71,8 +71,8 @@ namespace EvvoLor.Helpers.Timers
                 firstInterval = scheduledTime.AddDays(1).Subtract(currentTime);
             }
 
-            // The timer is only created after the first delay; a stop or dispose before 14:00
-            // cancels that delay, and the next start waits again.
+            // The timer is only created after the first delay; a stop before 14:00 cancels that
+            // delay, and the next start waits again. A dispose leaves it running.
             if (_timer == null)
             {
                 _firstDelay = new CancellationTokenSource();
@@ -97,7 +97,6 @@ namespace EvvoLor.Helpers.Timers
 
         public void Dispose()
         {
-            _firstDelay?.Cancel();
             _timer?.Dispose();
         }
 
