@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Net;
 using System.Threading.Tasks;
 using ApplicationCore.Common;
@@ -30,37 +29,36 @@ namespace WelreRix.Services.Mobile
 
     public Task<bool> IsAuthenticated(long userId, string token)
     {
-      return Task.FromResult(this._dbContext.MobileUsers.Any<MobileUser>((Expression<Func<MobileUser, bool>>) (x => x.id == userId && x.token == token)));
+      return Task.FromResult(this._dbContext.MobileUsers.Any(x => x.id == userId && x.token == token));
     }
 
     public async Task<BaseResponse> Authenticate(MobileAuthRequest request)
     {
-      MobileAuthService mobileAuthService = this;
       MobileUser user;
       if (request.IsBiometric)
       {
         string[] nics = SupportUtils.ConvertNIC(request.Username);
-        user = mobileAuthService._dbContext.MobileUsers.Where<MobileUser>((Expression<Func<MobileUser, bool>>) (u => u.username == request.Username || u.nic == nics[0] || u.nic == nics[1])).FirstOrDefault<MobileUser>();
-        MobileDevice mobileDevice = mobileAuthService._dbContext.MobileDevices.Where<MobileDevice>((Expression<Func<MobileDevice, bool>>) (x => x.uid == request.Username)).Where<MobileDevice>((Expression<Func<MobileDevice, bool>>) (x => x.device_uuid == request.DeviceUuid)).FirstOrDefault<MobileDevice>();
+        user = this._dbContext.MobileUsers.Where(u => u.username == request.Username || u.nic == nics[0] || u.nic == nics[1]).FirstOrDefault();
+        MobileDevice mobileDevice = this._dbContext.MobileDevices.Where(x => x.uid == request.Username).Where(x => x.device_uuid == request.DeviceUuid).FirstOrDefault();
         if (user == null)
-          return await BaseResponse.GenerateResponseAsync((object) new { message = "User not found" }, ResponseCode.ERR_AUTH_USER_NOT_FOUND, HttpStatusCode.UnprocessableEntity);
+          return await BaseResponse.GenerateResponseAsync(new { message = "User not found" }, ResponseCode.ERR_AUTH_USER_NOT_FOUND, HttpStatusCode.UnprocessableEntity);
         if (mobileDevice == null)
-          return await BaseResponse.GenerateResponseAsync((object) new { message = "Device not registered" }, ResponseCode.ERR_AUTH_DEVICE_NOT_REGISTERED, HttpStatusCode.UnprocessableEntity);
+          return await BaseResponse.GenerateResponseAsync(new { message = "Device not registered" }, ResponseCode.ERR_AUTH_DEVICE_NOT_REGISTERED, HttpStatusCode.UnprocessableEntity);
         if (string.IsNullOrEmpty(mobileDevice.device_key))
-          return await BaseResponse.GenerateResponseAsync((object) new { message = "Device not regitered for biometric" }, ResponseCode.ERR_AUTH_DEVICE_NOT_REGISTERED_BIO, HttpStatusCode.UnprocessableEntity);
-        if (!mobileAuthService.VerifyBiometricSignature(request.Signature, mobileDevice.device_key, request.IsIOS))
-          return await BaseResponse.GenerateResponseAsync((object) new { message = "Signature verification failed" }, ResponseCode.ERR_AUTH_DEVICE_SIGNATURE, HttpStatusCode.UnprocessableEntity);
+          return await BaseResponse.GenerateResponseAsync(new { message = "Device not regitered for biometric" }, ResponseCode.ERR_AUTH_DEVICE_NOT_REGISTERED_BIO, HttpStatusCode.UnprocessableEntity);
+        if (!this.VerifyBiometricSignature(request.Signature, mobileDevice.device_key, request.IsIOS))
+          return await BaseResponse.GenerateResponseAsync(new { message = "Signature verification failed" }, ResponseCode.ERR_AUTH_DEVICE_SIGNATURE, HttpStatusCode.UnprocessableEntity);
       }
       else
       {
         string password = SupportUtils.CreateMD5(request.Password);
         string[] nics = SupportUtils.ConvertNIC(request.Username);
-        user = mobileAuthService._dbContext.MobileUsers.Where<MobileUser>((Expression<Func<MobileUser, bool>>) (u => u.username == request.Username || u.nic == nics[0] || u.nic == nics[1])).Where<MobileUser>((Expression<Func<MobileUser, bool>>) (u => u.password == password)).FirstOrDefault<MobileUser>();
+        user = this._dbContext.MobileUsers.Where(u => u.username == request.Username || u.nic == nics[0] || u.nic == nics[1]).Where(u => u.password == password).FirstOrDefault();
         if (user == null)
-          return await BaseResponse.GenerateResponseAsync((object) new { message = "Invalid credentials", code = 36865 }, ResponseCode.ERR_INVALID_CREDENTIALS, HttpStatusCode.UnprocessableEntity);
+          return await BaseResponse.GenerateResponseAsync(new { message = "Invalid credentials", code = 36865 }, ResponseCode.ERR_INVALID_CREDENTIALS, HttpStatusCode.UnprocessableEntity);
       }
       if (user.disabled == 1)
-        return await BaseResponse.GenerateResponseAsync((object) new { message = "User disabled", code = 36866 }, ResponseCode.ERR_ACC_DISABLED, HttpStatusCode.UnprocessableEntity);
+        return await BaseResponse.GenerateResponseAsync(new { message = "User disabled", code = 36866 }, ResponseCode.ERR_ACC_DISABLED, HttpStatusCode.UnprocessableEntity);
       AuthData claims = new AuthData();
       claims.Id = user.id;
       claims.UserType = UserTypes.MOBILE;
@@ -70,27 +68,26 @@ namespace WelreRix.Services.Mobile
       claims.Username = user.username;
       claims.Role = "";
       claims.Permissions = new List<string>();
-      string token = await mobileAuthService.GenerateJwtToken(claims);
+      string token = await this.GenerateJwtToken(claims);
       user.token = token;
-      await mobileAuthService._dbContext.SaveChangesAsync();
-      MobileAuthResponse mobileAuthResponse = new MobileAuthResponse(user, token, ResponseCode.SUCCESS, HttpStatusCode.OK);
-      return (BaseResponse) mobileAuthResponse;
+      await this._dbContext.SaveChangesAsync();
+      return new MobileAuthResponse(user, token, ResponseCode.SUCCESS, HttpStatusCode.OK);
     }
 
     public async Task<BaseResponse> ValidatePIN(MobileValidatePinRequest request)
     {
       string password = SupportUtils.CreateMD5(request.password);
-      if (password == this._dbContext.MobileUsers.Find((object) request.Auth.Id).password)
-        return await BaseResponse.GenerateResponseAsync((object) new { message = "Validation success" }, ResponseCode.SUCCESS, HttpStatusCode.OK);
-      return await BaseResponse.GenerateResponseAsync((object) new { message = "Validation failed", code = 36865 }, ResponseCode.ERR_INVALID_PASSWORD, HttpStatusCode.UnprocessableEntity);
+      if (password == this._dbContext.MobileUsers.Find(request.Auth.Id).password)
+        return await BaseResponse.GenerateResponseAsync(new { message = "Validation success" }, ResponseCode.SUCCESS, HttpStatusCode.OK);
+      return await BaseResponse.GenerateResponseAsync(new { message = "Validation failed", code = 36865 }, ResponseCode.ERR_INVALID_PASSWORD, HttpStatusCode.UnprocessableEntity);
     }
 
     public async Task<BaseResponse> RefreshJwtToken(BaseRequest request)
     {
       string newToken = await this.GenerateJwtToken(request.Auth);
-      this._dbContext.MobileUsers.Find((object) request.Auth.Id).token = newToken;
+      this._dbContext.MobileUsers.Find(request.Auth.Id).token = newToken;
       await this._dbContext.SaveChangesAsync();
-      return BaseResponse.GenerateResponse((object) new { token = newToken }, ResponseCode.SUCCESS, HttpStatusCode.OK);
+      return BaseResponse.GenerateResponse(new { token = newToken }, ResponseCode.SUCCESS, HttpStatusCode.OK);
     }
 
     private bool VerifyBiometricSignature(string signature, string device_key, bool isIOS = false)
@@ -101,7 +98,7 @@ namespace WelreRix.Services.Mobile
     private async Task<string> GenerateJwtToken(AuthData claims)
     {
       string token = JwtUtils.GenerateJwtToken(claims, AppSettings.SecretKey, AppSettings.TokenDuration, AppSettings.TokenRefreshDuration);
-      this._dbContext.MobileUsers.Find((object) claims.Id).token = token;
+      this._dbContext.MobileUsers.Find(claims.Id).token = token;
       await this._dbContext.SaveChangesAsync();
       return token;
     }

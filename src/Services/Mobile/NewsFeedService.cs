@@ -79,16 +79,16 @@ namespace WelreRix.Services.Mobile
       };
 
       // --- Save image with the format Images/News/{timestamp}/1.jpg ---
-      long timestamp1 = SupportUtils.GetCurrentTimestamp();
-      int imageCount1 = 1;
-      string wwwRootPath1 = _hostingEnvironment.WebRootPath;
+      long timestamp = SupportUtils.GetCurrentTimestamp();
+      int imageCount = 1;
+      string wwwRootPath = _hostingEnvironment.WebRootPath;
 
-      string newsImagePath = $"Images/News/{timestamp1.ToString()}";
+      string newsImagePath = $"Images/News/{timestamp.ToString()}";
       // Without an image the news is stored with no picture; the file name is kept in news.image
       // and in the serialized new_record.
       if (!string.IsNullOrEmpty(request.image))
       {
-        news.image = SupportUtils.SaveBase64AsImage(request.image, wwwRootPath1, newsImagePath, $"{imageCount1.ToString()}.jpg");
+        news.image = SupportUtils.SaveBase64AsImage(request.image, wwwRootPath, newsImagePath, $"{imageCount.ToString()}.jpg");
       }
 
       var changeRequest = new ChangeRequest
@@ -166,11 +166,11 @@ namespace WelreRix.Services.Mobile
         };
 
         // --- Save image with the format Images/News/{timestamp}/1.jpg ---
-        long timestamp1 = SupportUtils.GetCurrentTimestamp();
-        int imageCount1 = 1;
-        string wwwRootPath1 = _hostingEnvironment.WebRootPath;
+        long timestamp = SupportUtils.GetCurrentTimestamp();
+        int imageCount = 1;
+        string wwwRootPath = _hostingEnvironment.WebRootPath;
 
-        string newsImagePath = $"Images/News/{timestamp1.ToString()}";
+        string newsImagePath = $"Images/News/{timestamp.ToString()}";
         if (!string.IsNullOrEmpty(request.image))
         {
           // Sending back the stored path unchanged keeps the current picture without writing a new
@@ -182,7 +182,7 @@ namespace WelreRix.Services.Mobile
           }
           else
           {
-            news.image = SupportUtils.SaveBase64AsImage(request.image, wwwRootPath1, newsImagePath, $"{imageCount1.ToString()}.jpg");
+            news.image = SupportUtils.SaveBase64AsImage(request.image, wwwRootPath, newsImagePath, $"{imageCount.ToString()}.jpg");
           }
 
         }
