@@ -55,10 +55,10 @@ namespace WelreRix.Services.Mobile
                 var resHos = _echannellingAPIService.GetHospitals(eToken);
                 if (resSpc.StatusCode == 200 && resHos.StatusCode == 200)
                 {
-                    var spcRes1 = (ECSuccessGetSpecializationData)resSpc.Data;
+                    var spcRes = (ECSuccessGetSpecializationData)resSpc.Data;
                     var hosRes = (ECSuccessGetHospitalData)resHos.Data;
 
-                    return new EChannellingInitialDataResponse(hosRes.hosMap, spcRes1.specialityMap, (ResponseCode)36864, HttpStatusCode.OK);
+                    return new EChannellingInitialDataResponse(hosRes.hosMap, spcRes.specialityMap, ResponseCode.SUCCESS, HttpStatusCode.OK);
                 }
                 else
                 {
@@ -90,7 +90,7 @@ namespace WelreRix.Services.Mobile
                 if (res.StatusCode == 200)
                 {
                     var docRes = (ECSucessDoctorListData)res.Data;
-                    return new EChannellingDoctorListResponse(docRes.resultMap, (ResponseCode)36864, HttpStatusCode.OK);
+                    return new EChannellingDoctorListResponse(docRes.resultMap, ResponseCode.SUCCESS, HttpStatusCode.OK);
                 }
                 else
                 {
@@ -123,7 +123,7 @@ namespace WelreRix.Services.Mobile
                 {
                     var data = (ECSuccessSessionData)res.Data;
 
-                    return new EChannellingSessionResponse(data, (ResponseCode)36864, HttpStatusCode.OK);
+                    return new EChannellingSessionResponse(data, ResponseCode.SUCCESS, HttpStatusCode.OK);
                 }
                 else
                 {
@@ -154,7 +154,7 @@ namespace WelreRix.Services.Mobile
                 if (res.StatusCode == 200)
                 {
                     var data = (ECSuccessAppointmentData)res.Data;
-                    return await BaseResponse.GenerateResponseAsync(data.resultMap, (ResponseCode)36864, HttpStatusCode.OK);
+                    return await BaseResponse.GenerateResponseAsync(data.resultMap, ResponseCode.SUCCESS, HttpStatusCode.OK);
                 }
                 else
                 {
@@ -194,7 +194,7 @@ namespace WelreRix.Services.Mobile
                         ProviderBankCode = request.ProviderBankCode,
                         CurrencyCode = request.CurrencyCode,
                     });
-                    return await BaseResponse.GenerateResponseAsync(new { data = data.resultMap, finalRes = finalRes }, (ResponseCode)36864, HttpStatusCode.OK);
+                    return await BaseResponse.GenerateResponseAsync(new { data = data.resultMap, finalRes = finalRes }, ResponseCode.SUCCESS, HttpStatusCode.OK);
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace WelreRix.Services.Mobile
                 ech_charge = request.EchCharge.ToString(),
                 commission = res.additional_charge_lkr.ToString(),
                 amount = res.charge_amount.ToString(),
-            }, (ResponseCode)36864, HttpStatusCode.OK);
+            }, ResponseCode.SUCCESS, HttpStatusCode.OK);
         }
 
         public async Task<BaseResponse> BookAppointment(EChannellingBookingRequest request)
@@ -356,7 +356,7 @@ namespace WelreRix.Services.Mobile
                                 seq_number = transaction.trace,
                                 trx_no = transaction.ec_transaction_id,
                                 timestamp = transaction.initiated_time
-                            }, (ResponseCode)36864, HttpStatusCode.OK);
+                            }, ResponseCode.SUCCESS, HttpStatusCode.OK);
                         }
                         else
                         {
@@ -528,7 +528,7 @@ namespace WelreRix.Services.Mobile
             {
                 var resDP = _dpIPGService.Get3DSSession(payload);
 
-                resp = BaseResponse.GenerateResponse(resDP, (ResponseCode)36864, (HttpStatusCode)resDP.statusCode);
+                resp = BaseResponse.GenerateResponse(resDP, ResponseCode.SUCCESS, (HttpStatusCode)resDP.statusCode);
 
             }
             catch (Exception e)
@@ -603,7 +603,7 @@ namespace WelreRix.Services.Mobile
                             seq_number = transaction.trace,
                             trx_no = transaction.ec_transaction_id,
                             timestamp = transaction.initiated_time
-                        }, (ResponseCode)36864, HttpStatusCode.OK);
+                        }, ResponseCode.SUCCESS, HttpStatusCode.OK);
                     }
                     else
                     {
@@ -689,7 +689,7 @@ namespace WelreRix.Services.Mobile
                 trx_no = trx.ec_transaction_id,
                 timestamp = trx.initiated_time,
                 status = trx.ec_booking_status
-            }, (ResponseCode)36864, HttpStatusCode.OK);
+            }, ResponseCode.SUCCESS, HttpStatusCode.OK);
         }
 
         public async Task<BaseResponse> SavePatient(EChannellingSavePatientRequest request)
@@ -718,14 +718,14 @@ namespace WelreRix.Services.Mobile
             }
             else
             {
-                return BaseResponse.GenerateResponse(new { patient = patient }, (ResponseCode)36864, HttpStatusCode.OK);
+                return BaseResponse.GenerateResponse(new { patient = patient }, ResponseCode.SUCCESS, HttpStatusCode.OK);
             }
         }
 
         public async Task<BaseResponse> GetPatients(BaseRequest request)
         {
             var res = _dbContext.EchannellingPatients.Where(x => x.disabled == 0).Where(x => x.deleted == 0).Where(x => x.user_table_id == request.Auth.Id).ToList();
-            return await BaseResponse.GenerateResponseAsync(new { patients = res }, (ResponseCode)36864, HttpStatusCode.OK);
+            return await BaseResponse.GenerateResponseAsync(new { patients = res }, ResponseCode.SUCCESS, HttpStatusCode.OK);
         }
 
 
@@ -774,7 +774,7 @@ namespace WelreRix.Services.Mobile
             }
             else
             {
-                return await BaseResponse.GenerateResponseAsync(new { patient = patient }, (ResponseCode)36864, HttpStatusCode.OK);
+                return await BaseResponse.GenerateResponseAsync(new { patient = patient }, ResponseCode.SUCCESS, HttpStatusCode.OK);
             }
         }
 
@@ -795,7 +795,7 @@ namespace WelreRix.Services.Mobile
             }
             else
             {
-                return await BaseResponse.GenerateResponseAsync(new { patient = patient }, (ResponseCode)36864, HttpStatusCode.OK);
+                return await BaseResponse.GenerateResponseAsync(new { patient = patient }, ResponseCode.SUCCESS, HttpStatusCode.OK);
             }
         }
 
@@ -845,7 +845,7 @@ namespace WelreRix.Services.Mobile
                 var co = countries.Where(x => x.code == item.country).FirstOrDefault();
                 item.country = co != null ? co.name : "-";
             }
-            return new GetEchannellingTransactionsResponse(transactions, countries, users, (ResponseCode)36864, HttpStatusCode.OK);
+            return new GetEchannellingTransactionsResponse(transactions, countries, users, ResponseCode.SUCCESS, HttpStatusCode.OK);
         }
     }
 }

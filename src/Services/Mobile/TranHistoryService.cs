@@ -57,11 +57,10 @@ namespace WelreRix.Services.Mobile
                 // as invalid; a null description counts as valid.
                 var invalidAccount = item.ceft_payment_description != null ? item.ceft_payment_description.ToLower() == "account details not found" || item.ceft_payment_description.ToLower() == "invalid account number" : false;
                 // True once the card payment has been voided or refunded at the payment gateway.
-                var canRefund = item.ipg_void_status == TransactionStatus.SUCCESS || item.ipg_refund_status == TransactionStatus.SUCCESS;
+                var refunded = item.ipg_void_status == TransactionStatus.SUCCESS || item.ipg_refund_status == TransactionStatus.SUCCESS;
                 // A paid card with a failed transfer, not yet voided or refunded and not yet
-                // requested, is the case that may still be refunded; this value feeds CanRefund
-                // below.
-                var refunded = item.card_payment_status == TransactionStatus.SUCCESS && item.ceft_payment_status == TransactionStatus.FAILED && !canRefund && !item.refund_requested;
+                // requested, is the case that may still be refunded.
+                var canRefund = item.card_payment_status == TransactionStatus.SUCCESS && item.ceft_payment_status == TransactionStatus.FAILED && !refunded && !item.refund_requested;
                 // An unknown bank code leaves the bank name empty rather than failing the row.
                 var bank = banks.Where(x => x.bank_code == item.bank_code).FirstOrDefault();
                 var bankname = bank == null ? "" : bank.bank_name;
@@ -75,8 +74,6 @@ namespace WelreRix.Services.Mobile
                 {
                     status = TransactionStatus.FAILED;
                 }
-                // Refunded and CanRefund take their values from canRefund and refunded crosswise,
-                // so renaming either local changes what the client sees.
                 var transaction = new MobileTranHistoryData
                 {
                     Id = item.id,
@@ -89,9 +86,9 @@ namespace WelreRix.Services.Mobile
                     Date = item.initiated_time,
                     RefundRequested = item.refund_requested,
                     InvalidAccount = invalidAccount,
-                    Refunded = item.refund_requested ? canRefund : false,
+                    Refunded = item.refund_requested ? refunded : false,
                     SenderCard = item.card_brand,
-                    CanRefund = refunded,
+                    CanRefund = canRefund,
                     Data = new
                     {
                         nickname = item.nickname,
