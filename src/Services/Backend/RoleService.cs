@@ -177,7 +177,7 @@ namespace WelreRix.Services.Backend
                 // The lock is saved with the change request, so either both are stored or neither.
                 _dbContext.Roles.Find(request.id).locked = 1;
                 // Carries the existing id so approval can find the row to update.
-                var t1 = new Role
+                var updatedRecord = new Role
                 {
                     id = request.id,
                     role_name = request.role_name,
@@ -193,7 +193,7 @@ namespace WelreRix.Services.Backend
                     auth_action = AuthActions.PENDING,
                     original_id = (int)request.id,
                     original_record = JsonConvert.SerializeObject(originalRecord),
-                    new_record = JsonConvert.SerializeObject(t1),
+                    new_record = JsonConvert.SerializeObject(updatedRecord),
                     requested_branch_code = request.Auth.Branch,
                     requested_by = request.Auth.Username
                 };

@@ -385,9 +385,8 @@ namespace WelreRix.Services.Backend
                     return response;
                 }
 
-                User user2 = _dbContext.Users.Where(x => x.username == request.username).FirstOrDefault();
-                user2.password = SupportUtils.CreateMD5(request.new_password);
-                user2.resetpw = 0;
+                user.password = SupportUtils.CreateMD5(request.new_password);
+                user.resetpw = 0;
 
                 await _dbContext.SaveChangesAsync();
 
