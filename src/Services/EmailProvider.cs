@@ -15,7 +15,7 @@ static class EmailProvider
     /// <summary>
     /// Every occurrence of --OTP-- in the template is replaced, not just the first.
     /// </summary>
-    public static string EmailType1(string otp)
+    public static string OtpEmail(string otp)
     {
         // The template is read from disk on every call, so an edit to the file shows up in the
         // next e-mail without a restart.
@@ -24,7 +24,7 @@ static class EmailProvider
         return response;
     }
 
-    public static string EmailType2(DutyFreeRequestMailContent content)
+    public static string DutyFreeRequestEmail(DutyFreeRequestMailContent content)
     {
         string response = SupportUtils.LoadStringFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Assets/Emails/DFRequestSubmitEmail.html"));
 

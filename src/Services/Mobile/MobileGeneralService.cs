@@ -96,7 +96,7 @@ namespace WelreRix.Services.Mobile
                 }
 
                 var emailSubject = "Your DorriNix One Time Password (OTP) Confirmation";
-                var emailMessage = EmailProvider.EmailType1(otp);
+                var emailMessage = EmailProvider.OtpEmail(otp);
 
                 try
                 {
@@ -194,7 +194,7 @@ namespace WelreRix.Services.Mobile
 
 
                 var emailSubject = "Your DorriNix One Time Password (OTP) Confirmation";
-                var emailMessage = EmailProvider.EmailType1(otp);
+                var emailMessage = EmailProvider.OtpEmail(otp);
 
                 try
                 {
@@ -458,7 +458,7 @@ namespace WelreRix.Services.Mobile
 
         public async Task<BaseResponse> SendTestMail()
         {
-            var emailMessage = EmailProvider.EmailType1("Pissek");
+            var emailMessage = EmailProvider.OtpEmail("Pissek");
             var emailSubject = "Your DorriNix One Time Password (OTP) Confirmation";
 
             try
