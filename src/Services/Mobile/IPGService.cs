@@ -34,7 +34,7 @@ namespace WelreRix.Services.Mobile
         {
             var user = _dbContext.MobileUsers.Find(request.Auth!.Id!)!;
 
-            var l = await _sequenceGenerator.Nextval(SequenceGenerator.Sequences.CARD_SEQUENCE);
+            var seq = await _sequenceGenerator.Nextval(SequenceGenerator.Sequences.CARD_SEQUENCE);
 
             InitialAddCardData addCardData = new()
             {
@@ -43,7 +43,7 @@ namespace WelreRix.Services.Mobile
                 last_name = user.last_name,
                 email = user.email,
                 phone = "+" + user.dial_code + user.phone_no,
-                sequence_no = SequenceGenerator.SequencePrefixes.CARD + l.ToString()
+                sequence_no = SequenceGenerator.SequencePrefixes.CARD + seq.ToString()
             };
             var dpRes = _DPIPGService.GetAddCardPayload(addCardData);
             if (dpRes.statusCode == 200)
